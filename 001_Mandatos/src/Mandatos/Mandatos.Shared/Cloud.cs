@@ -1,0 +1,56 @@
+using System.Diagnostics;
+using System.IO;
+using System.Threading;
+using System.Windows.Forms;
+using net.kvdb.webdav;
+using Seldeza.Windows.Forms;
+
+namespace Mandatos
+{
+    internal class Cloud
+    {
+        private static AutoResetEvent _autoResetEvent;
+
+        public static void ExportDocument(string document)
+        {
+            Debug.Listeners.Add(new ConsoleTraceListener());
+            WebDAVClient client = new WebDAVClient();
+            client.User = "CLOUD_USER";
+            client.Pass = "CLOUD_PASSWORD";
+            client.Server = XApplication.GetRegistryString("General", "SELDEZA Cloud URL",
+                "http://cloud.example/owncloud/owncloud/remote.php/webdav");
+            if (string.IsNullOrEmpty(client.Server))
+            {
+                return;
+            }
+            client.BasePath = "/";
+
+            // WebDav
+            MessageBox.Show(RunWebDav(client, document)
+                ? "Dokument in Cloud gespeichert!"
+                : "Fehler beim Upload des Dokuments!");
+        }
+
+        private static bool RunWebDav(WebDAVClient c, string document)
+        {
+            _autoResetEvent = new AutoResetEvent(false);
+
+            var file = document;
+            string fileName = Path.GetFileName(file);
+
+            // setup event handler for upload complete.
+            c.UploadComplete += OnUploadComplete;
+
+            // upload the document
+            c.Upload(file, "mandatos/" + fileName);
+
+            return true;
+        }
+
+        private static void OnUploadComplete(int statusCode, object state)
+        {
+            MessageBox.Show(string.Format("Upload Status: {0}", statusCode));
+            _autoResetEvent.Set();
+        }
+    }
+}

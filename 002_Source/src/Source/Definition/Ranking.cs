@@ -1,0 +1,8 @@
+namespace Seldeza.DesktopSearch.Definition
+{
+	public enum Ranking
+	{
+		Relevance,
+		Recency
+	}
+}

@@ -1,0 +1,86 @@
+using System.Diagnostics;
+using System.Drawing;
+using System.Windows.Forms;
+
+namespace Seldeza.SessionNet.NetDocControl {
+
+    /// <summary>
+    /// Control to browse a document
+    /// </summary>
+    public class BrowserDocControl : XTabPage {
+
+        private readonly WebBrowser _webBrowserX;
+        private string _fileName = string.Empty;
+
+        public BrowserDocControl() {
+            try {
+                _webBrowserX = new WebBrowser();
+
+                this._webBrowserX.SuspendLayout();
+
+                //
+                // _webBrowserX
+                //
+                this._webBrowserX.Dock = DockStyle.Fill;
+                this._webBrowserX.ScrollBarsEnabled = true;
+
+                //
+                // _browserDocControl
+                //
+                this._webBrowserX.ResumeLayout(false);
+
+                Controls.Add(this._webBrowserX);
+                Controls.Add(this.toolStrip1);
+
+                this.Location = new Point(4, 22);
+                Name = @"tabPage1";
+                Padding = new Padding(3);
+                this.UseVisualStyleBackColor = true;
+            } catch (System.Exception exception) {
+                System.Console.WriteLine(exception);
+            }
+        }
+
+        public string FileName {
+            get { return _fileName; }
+        }
+
+        public bool Close() {
+            Trace.WriteLine("BrowserDocControl.Close() - Begin");
+            try {
+                if (false == _webBrowserX.IsDisposed) {
+                    // Navigate away to release file
+                    _webBrowserX.Navigate("about:blank");
+                    Trace.WriteLine("BrowserDocControl.Close() - Navigate (about:blank)");
+                    Application.DoEvents();
+                }
+                Trace.WriteLine("BrowserDocControl.Close() - End (True)");
+                return true;
+            } catch {
+                Trace.WriteLine("BrowserDocControl.Close() - End (False)");
+                return false;
+            }
+        }
+
+        /// <summary>
+        /// Browser the document in a new Webbrowser
+        /// </summary>
+        public bool OpenDocumentInBrowser(string fileName) {
+            try {
+                if (string.IsNullOrEmpty(fileName)) {
+                    _webBrowserX.Navigate("about:blank");
+                } else if (fileName.StartsWith("http://") || (fileName.StartsWith("https://"))) {
+                    _fileName = fileName;
+                    _webBrowserX.Navigate(fileName);
+                } else {
+                    _fileName = fileName;
+                    _webBrowserX.Navigate(@"File:///" + fileName);
+                }
+                return true;
+            } catch (System.Exception exception) {
+                MessageBox.Show(exception.ToString());
+            }
+            return false;
+        }
+    }
+}
