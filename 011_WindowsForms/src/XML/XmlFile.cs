@@ -3,7 +3,7 @@ using System.Xml;
 using System.Xml.XPath;
 using System.Xml.Xsl;
 
-namespace Seldeza.XXml 
+namespace Seldeza.XSystem.Xml
 {
 	public class XmlFile
 	{
@@ -18,7 +18,7 @@ namespace Seldeza.XXml
 			{ _xpathDoc = new XPathDocument( reader ); }
 		}
 
-		public void Transform( XslFile xslFile, string fileName )
+		public void Transform( XslFile xslFile, string fileName, XsltArgumentList arguments = null )
 		{ using (FileStream outputStream = new FileStream (fileName, FileMode.Create, FileAccess.Write, FileShare.None))
 		  {
 			XmlWriterSettings settings = new XmlWriterSettings();
@@ -33,7 +33,7 @@ namespace Seldeza.XXml
 
 			XmlWriter xWriter = XmlWriter.Create(outputStream, settings);
 		    try
-		    { xslFile.Transform(_xpathDoc,xWriter); }
+		    { xslFile.Transform(_xpathDoc,xWriter,arguments); }
 		    finally
 		    { xWriter.Close(); }
 		  }

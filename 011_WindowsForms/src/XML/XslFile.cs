@@ -3,7 +3,7 @@ using System.Xml;
 using System.Xml.XPath;
 using System.Xml.Xsl;
 
-namespace Seldeza.XXml
+namespace Seldeza.XSystem.Xml
 {
 	public class XslFile 
 	{
@@ -41,7 +41,7 @@ namespace Seldeza.XXml
 		}
 
 
-		public void Transform( IXPathNavigable inputUri, XmlWriter xmlWriter)
-		{ _xslt.Transform( inputUri, xmlWriter); }
+		public void Transform( IXPathNavigable inputUri, XmlWriter xmlWriter, XsltArgumentList arguments = null)
+		{ _xslt.Transform( inputUri, arguments, xmlWriter); }
 	}
 }

@@ -11,7 +11,10 @@ namespace Seldeza.Mandatos.Document
 			ExistsLocal = 0x02  ,
 			HasVersions = 0x04  ,
 			OldVersion = 0x08   ,
-			OldLocal = 0x10
+			OldLocal = 0x10,
+			DocumentNeedsDownload = NotFound,
+			DocumentIsStored = ExistsLocal,
+			VersionIsStored = HasVersions
 		};
 
 		public DocumentItem(DocumentItemType itemType)

@@ -241,7 +241,7 @@ namespace Seldeza.Mandatos.Environment
       WebRequest.DefaultWebProxy = null;
     }
 
-    private static string ConvertToString(SecureString secureString)
+    internal static string ConvertToString(SecureString secureString)
     {
       if (secureString != null)
       {

@@ -65,7 +65,7 @@ namespace Seldeza.SessionNet.NetDocControl {
         /// <summary>
         /// Browser the document in a new Webbrowser
         /// </summary>
-        public bool OpenDocumentInBrowser(string fileName) {
+        public bool OpenDocumentInBrowser(string fileName = null) {
             try {
                 if (string.IsNullOrEmpty(fileName)) {
                     _webBrowserX.Navigate("about:blank");

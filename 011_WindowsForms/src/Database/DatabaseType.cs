@@ -1,0 +1,11 @@
+namespace Seldeza.Data
+{
+	public enum DatabaseType
+	{
+		Access,
+		MsSql,
+		Oracle,
+		MySql,
+		Informix
+	}
+}
