@@ -27,6 +27,8 @@ namespace Mandatos.Tests
 
         public TestSite(bool withServer = true, bool withConfig = true, string meetingsXml = null)
         {
+            // the program strips "file:///" from its URLs as on Windows: "/" as working directory makes the rest find the file
+            Environment.CurrentDirectory = "/";
             Root = Path.Combine(Path.GetTempPath(), "mandatos-test-" + Guid.NewGuid().ToString("N"));
             Directory.CreateDirectory(Path.Combine(Root, "seldeza", "doc"));
             Registry.CurrentUser.DeleteSubKeyTree(@"Software\Seldeza", false);

@@ -299,7 +299,7 @@ namespace Seldeza.Mandatos.SessionNet
                         if (File.Exists(filename))
                         {
                             // annotiere jeweils das sinr-Element mit dem Attribut local
-                            xpnav.CreateAttribute(
+                            nav.CreateAttribute(
                                 string.Empty,
                                 "local",
                                 string.Empty,
