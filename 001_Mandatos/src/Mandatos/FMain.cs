@@ -802,7 +802,7 @@ namespace Mandatos
         private void TabControl1ControlRemoved(object sender, ControlEventArgs e)
         {
             int selectedIndex = tabControl1.SelectedIndex;
-            if (!IsTabPageTypeMain(tabControl1.TabPages[selectedIndex]))
+            if (selectedIndex >= tabControl1.TabPages.Count || !IsTabPageTypeMain(tabControl1.TabPages[selectedIndex]))
             {
                 tabControl1.SelectTab(_lastSelectedTabPage);
                 tabControl1.Focus();
