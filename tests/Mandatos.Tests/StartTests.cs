@@ -30,7 +30,10 @@ namespace Mandatos.Tests
                     {
                         shown = main;
                         whenShown(main);
-                        main.Close();
+                        if (!main.IsDisposed)
+                        {
+                            main.Close();
+                        }
                     }
                 };
                 timer.Start();

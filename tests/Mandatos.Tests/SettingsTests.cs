@@ -1,0 +1,152 @@
+using System;
+using System.IO;
+using System.Linq;
+using System.Net;
+using System.Windows.Forms;
+using Microsoft.Win32;
+using Seldeza.Mandatos.Environment;
+using Xunit;
+
+namespace Mandatos.Tests
+{
+    /// <summary>Jobs 11 to 13: change the site, the site dialog, the options dialog.</summary>
+    public class SettingsTests
+    {
+        private const string Key = @"HKEY_CURRENT_USER\Software\Seldeza\Mandatos\";
+
+        /// <summary>Answers message boxes with Yes; in a dialog of type T, <paramref name="use"/> runs as the user would work in it.</summary>
+        private static Dialogs Use<T>(Action<T> use) where T : Form
+        {
+            return new Dialogs((form, text) =>
+            {
+                if (!(form is T))
+                {
+                    return DialogResult.Yes;
+                }
+                form.BeginInvoke(new Action(() => use((T)form)));
+                return null;
+            });
+        }
+
+        private static ToolStripMenuItem Menu(FMain main, string name)
+        {
+            return TestSite.Field<ToolStripMenuItem>(main, name);
+        }
+
+        [Fact]
+        public void ChangingTheSiteRestartsTheProgramWithIt()
+        {
+            using (var site = new TestSite())
+            using (new Dialogs(DialogResult.Yes))
+            {
+                site.WriteConfig("doc1", "Zweite Gemeinde", site.BaseUrl);
+                var titles = new System.Collections.Generic.List<string>();
+                StartTests.RunProgram(main =>
+                {
+                    titles.Add(main.Text);
+                    if (titles.Count == 1)
+                    {
+                        Menu(main, "menuChangeSite").DropDownItems.Cast<ToolStripItem>().Single(i => i.Text == "Zweite Gemeinde").PerformClick();
+                    }
+                });
+
+                Assert.Equal(new[] { "Seldeza Mandatos - Testgemeinde", "Seldeza Mandatos - Zweite Gemeinde" }, titles);
+                Assert.Equal("doc1", Registry.GetValue(Key + "General", "LastSite", null));
+            }
+        }
+
+        [Fact]
+        public void SiteDialogCreatesAndDeletesSites()
+        {
+            using (var site = new TestSite())
+            using (var main = new FMain(null))
+            {
+                using (Use<SiteDlg>(dlg =>
+                {
+                    TestSite.Field<TextBox>(dlg, "textBoxTitle").Text = "Zweite Gemeinde";
+                    TestSite.Field<TextBox>(dlg, "textBoxUrl").Text = "http://127.0.0.1:1/";
+                    TestSite.Field<Button>(dlg, "buttonCreate").PerformClick();
+                    dlg.DialogResult = DialogResult.OK;
+                }))
+                {
+                    Menu(main, "optionenToolStripMenuItem1").PerformClick();
+                }
+                var created = SiteConfiguration.LoadConfig("doc1");
+                Assert.Equal("Zweite Gemeinde", created.Title);
+                Assert.Equal("http://127.0.0.1:1/", created.BaseUrl);
+                Assert.Equal(new[] { "Zweite Gemeinde" }, Menu(main, "menuChangeSite").DropDownItems.Cast<ToolStripItem>().Select(i => i.Text));
+
+                bool deleteOpenSite = true;
+                using (Use<SiteDlg>(dlg =>
+                {
+                    var list = TestSite.Field<ListView>(dlg, "listViewSites");
+                    var delete = TestSite.Field<Button>(dlg, "buttonDelete");
+                    list.Items.Cast<ListViewItem>().Single(i => i.Text == "Testgemeinde").Selected = true;
+                    deleteOpenSite = delete.Enabled;
+                    list.SelectedItems.Clear();
+                    list.Items.Cast<ListViewItem>().Single(i => i.Text == "Zweite Gemeinde").Selected = true;
+                    delete.PerformClick();
+                    dlg.DialogResult = DialogResult.OK;
+                }))
+                {
+                    Menu(main, "optionenToolStripMenuItem1").PerformClick();
+                }
+                Assert.False(deleteOpenSite);
+                Assert.False(Directory.Exists(Path.Combine(site.Root, "seldeza", "doc1")));
+                Assert.False(Menu(main, "menuChangeSite").Available);
+            }
+        }
+
+        [Fact]
+        public void OptionsAreSavedAndShownAgain()
+        {
+            using (var site = new TestSite())
+            using (var main = new FMain(null))
+            {
+                try
+                {
+                    using (Use<OptionDlg>(dlg =>
+                    {
+                        TestSite.Field<CheckBox>(dlg, "checkBoxUseProxy").Checked = true;
+                        TestSite.Field<TextBox>(dlg, "textBoxAddress").Text = "127.0.0.1";
+                        TestSite.Field<TextBox>(dlg, "textBoxPort").Text = "3128";
+                        TestSite.Field<TextBox>(dlg, "textBoxUser").Text = "proxyuser";
+                        TestSite.Field<TextBox>(dlg, "textBoxPassword").Text = "geheim";
+                        TestSite.Field<CheckBox>(dlg, "checkBoxAutomaticDownload").Checked = true;
+                        TestSite.Field<CheckBox>(dlg, "checkBoxOfflineProfile").Checked = true;
+                        TestSite.Field<Button>(dlg, "buttonOk").PerformClick();
+                    }))
+                    {
+                        Menu(main, "toolStripMenuItem1").PerformClick();
+                    }
+
+                    Assert.Equal(1, Registry.GetValue(Key + "ProxyServer", "UseProxy", 0));
+                    Assert.Equal("3128", Registry.GetValue(Key + "ProxyServer", "Port", null));
+                    Assert.IsType<byte[]>(Registry.GetValue(Key + "ProxyServer", "ProxyUser", null));
+                    Assert.Equal(1, Registry.GetValue(Key + "General", "AutomaticDownload", 0));
+                    Assert.Equal(1, Registry.GetValue(Key + "General", "OfflineProfile", 0));
+                    Assert.Equal(new Uri("http://127.0.0.1:3128/"), ((WebProxy)WebRequest.DefaultWebProxy).Address);
+                    Assert.Equal("proxyuser", ((NetworkCredential)((WebProxy)WebRequest.DefaultWebProxy).Credentials).UserName);
+
+                    UserContext.Load();
+                    string[] shown = null;
+                    using (Use<OptionDlg>(dlg =>
+                    {
+                        shown = new[] { "textBoxAddress", "textBoxPort", "textBoxUser", "textBoxPassword" }.Select(n => TestSite.Field<TextBox>(dlg, n).Text)
+                            .Concat(new[] { "checkBoxUseProxy", "checkBoxAutomaticDownload", "checkBoxOfflineProfile" }.Select(n => TestSite.Field<CheckBox>(dlg, n).Checked.ToString()))
+                            .ToArray();
+                        dlg.DialogResult = DialogResult.Cancel;
+                    }))
+                    {
+                        Menu(main, "toolStripMenuItem1").PerformClick();
+                    }
+                    Assert.Equal(new[] { "127.0.0.1", "3128", "proxyuser", "geheim", "True", "True", "True" }, shown);
+                }
+                finally
+                {
+                    UserContext.AppConfiguration.SetProxy(false, string.Empty, string.Empty, string.Empty, string.Empty);
+                }
+            }
+        }
+    }
+}
