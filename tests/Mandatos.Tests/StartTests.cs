@@ -100,6 +100,32 @@ namespace Mandatos.Tests
         }
 
         [Fact]
+        public void InvalidSessionNetAddressIsAskedForAgainAndKept()
+        {
+            using (var site = new TestSite())
+            {
+                site.WriteConfig("doc", "Testgemeinde", "ftp://127.0.0.1/");
+                var asked = 0;
+                using (var dialogs = new Dialogs((form, text) =>
+                {
+                    var dlg = form as BaseUrlDlg;
+                    if (dlg == null)
+                    {
+                        return DialogResult.OK;
+                    }
+                    dlg.BaseUrl = site.BaseUrl;
+                    return ++asked == 1 ? DialogResult.OK : DialogResult.Cancel;
+                }))
+                using (var main = new FMain(null))
+                {
+                    Assert.Single(dialogs.Texts);
+                    Assert.Equal(site.BaseUrl, SiteConfiguration.LoadConfig("doc").BaseUrl);
+                    Assert.Contains("SessionNet", TestSite.Field<TabControl>(main, "tabControl1").TabPages.Cast<TabPage>().Select(p => p.Text));
+                }
+            }
+        }
+
+        [Fact]
         public void OnlineTabShowsSessionNetAndIsHiddenWhenTheSiteIsDown()
         {
             using (var site = new TestSite())

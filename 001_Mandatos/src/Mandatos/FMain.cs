@@ -772,7 +772,7 @@ namespace Mandatos
                     return null;
                 }
                 UserContext.SiteConfig.BaseUrl = dlg.BaseUrl;
-                UserContext.SaveSite();
+                SiteConfiguration.SaveConfig(UserContext.SiteConfig);
             }
             return GetSessionNetUri(true);
         }
