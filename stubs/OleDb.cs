@@ -74,10 +74,10 @@ namespace System.Data.OleDb
                 {
                     var name = Path.GetFileName(file);
                     var text = File.ReadAllText(file, Encoding.UTF8);
-                    var rank = words.Sum(w => Hits(name, w) + Hits(text, w));
-                    if (words.Length > 0 && words.All(w => Hits(name, w) + Hits(text, w) > 0))
+                    var hits = words.Select(w => Hits(name, w) + Hits(text, w)).ToArray();
+                    if (hits.Length > 0 && hits.All(h => h > 0))
                     {
-                        rows.Add(columns.Select(c => GetColumn(c, file, rank)).ToArray());
+                        rows.Add(columns.Select(c => GetColumn(c, file, hits.Sum())).ToArray());
                     }
                 }
             }

@@ -122,11 +122,12 @@ namespace StandInServers
         {
             var document = Meetings().Elements("document").FirstOrDefault(d => (int)d.Attribute("donr") == donr
                 && (ext == null || (string)d.Attribute("ext") == ext));
-            if (document == null)
-            {
-                return null;
-            }
-            var file = Path.Combine(_dataFolder, string.Format("{0:00000000}.{1}", donr, (string)document.Attribute("ext")));
+            return document == null ? null : DocumentFile(document);
+        }
+
+        private string DocumentFile(XElement document)
+        {
+            var file = Path.Combine(_dataFolder, string.Format("{0:00000000}.{1}", (int)document.Attribute("donr"), (string)document.Attribute("ext")));
             return File.Exists(file) ? file : null;
         }
 
@@ -203,7 +204,7 @@ namespace StandInServers
                 {
                     foreach (var document in meeting.Elements("document"))
                     {
-                        var file = DocumentFile((int)document.Attribute("donr"), (string)document.Attribute("ext"));
+                        var file = DocumentFile(document);
                         if (file != null)
                         {
                             var entry = zip.CreateEntry(Path.GetFileName(file));
