@@ -97,6 +97,8 @@ namespace Mandatos.Tests
             using (var site = new TestSite())
             using (var main = OpenMain(site))
             {
+                // shown as in the program: the document tab opened last is the selected last tab
+                main.Show();
                 var delete = DialogResult.No;
                 using (new Dialogs((form, text) => text.StartsWith("Sind Sie sicher") ? delete : DialogResult.OK))
                 {
@@ -111,6 +113,7 @@ namespace Mandatos.Tests
                     File.Copy(Path.Combine(site.ServerData, "00000101.pdf"), site.Doc("00000101.pdf"));
                     OpenPdf(main, site).closeButton.PerformClick();
                     Assert.DoesNotContain(Tabs(main), t => t is BrowserDocControl);
+                    Assert.Equal(TestSite.Field<TabPage>(main, "tabPage1"), TestSite.Field<TabControl>(main, "tabControl1").SelectedTab);
                     Assert.True(File.Exists(site.Doc("00000101.pdf")));
 
                     File.Delete(site.Doc("temp/00000101.pdf"));

@@ -33,7 +33,7 @@ namespace Mandatos
         private const string SdaTabpageLocal = "SdaTabpageLocal";
         private const string SdaTabpageOnline = "mandatos_online";
         private const string SdaTabpageSearch = "mandatos_search";
-        private static int _lastSelectedTabPage;
+        private int _lastSelectedTabPage;
         #endregion
 
         #region Members
@@ -802,7 +802,12 @@ namespace Mandatos
         private void TabControl1ControlRemoved(object sender, ControlEventArgs e)
         {
             int selectedIndex = tabControl1.SelectedIndex;
-            if (selectedIndex >= tabControl1.TabPages.Count || !IsTabPageTypeMain(tabControl1.TabPages[selectedIndex]))
+            if (selectedIndex >= tabControl1.TabPages.Count && tabControl1.IsHandleCreated)
+            {
+                // Mono corrects its selected index only after the selected last tab is removed: select the main tab then
+                BeginInvoke(new Action<int>(tabControl1.SelectTab), _lastSelectedTabPage);
+            }
+            else if (selectedIndex >= tabControl1.TabPages.Count || !IsTabPageTypeMain(tabControl1.TabPages[selectedIndex]))
             {
                 tabControl1.SelectTab(_lastSelectedTabPage);
                 tabControl1.Focus();
