@@ -39,18 +39,24 @@ namespace Mandatos.Tests
             using (var site = new TestSite())
             using (new Dialogs(DialogResult.Yes))
             {
-                site.WriteConfig("doc1", "Zweite Gemeinde", site.BaseUrl);
+                // the other site's SessionNet does not answer: its window has no SessionNet tab
+                site.WriteConfig("doc1", "Zweite Gemeinde", string.Format("http://127.0.0.1:{0}/", TestSite.FreePort()));
                 var titles = new System.Collections.Generic.List<string>();
+                string[] tabs = null;
                 StartTests.RunProgram(main =>
                 {
                     titles.Add(main.Text);
+                    var tabControl = TestSite.Field<TabControl>(main, "tabControl1");
+                    tabs = tabControl.TabPages.Cast<TabPage>().Select(p => p.Text).ToArray();
                     if (titles.Count == 1)
                     {
+                        tabControl.SelectedIndex = Array.IndexOf(tabs, "Sitzungen");
                         Menu(main, "menuChangeSite").DropDownItems.Cast<ToolStripItem>().Single(i => i.Text == "Zweite Gemeinde").PerformClick();
                     }
                 });
 
                 Assert.Equal(new[] { "Seldeza Mandatos - Testgemeinde", "Seldeza Mandatos - Zweite Gemeinde" }, titles);
+                Assert.Equal(new[] { "Lokale Dokumente", "Sitzungen" }, tabs);
                 Assert.Equal("doc1", Registry.GetValue(Key + "General", "LastSite", null));
             }
         }
@@ -61,6 +67,9 @@ namespace Mandatos.Tests
             using (var site = new TestSite())
             using (var main = new FMain(null))
             {
+                // doc10 sorts before doc9 as a string: the new site comes after the highest number
+                site.WriteConfig("doc9", "Site 9", site.BaseUrl);
+                site.WriteConfig("doc10", "Site 10", site.BaseUrl);
                 using (Use<SiteDlg>(dlg =>
                 {
                     TestSite.Field<TextBox>(dlg, "textBoxTitle").Text = "Zweite Gemeinde";
@@ -71,10 +80,11 @@ namespace Mandatos.Tests
                 {
                     Menu(main, "optionenToolStripMenuItem1").PerformClick();
                 }
-                var created = SiteConfiguration.LoadConfig("doc1");
+                var created = SiteConfiguration.LoadConfig("doc11");
                 Assert.Equal("Zweite Gemeinde", created.Title);
                 Assert.Equal("http://127.0.0.1:1/", created.BaseUrl);
-                Assert.Equal(new[] { "Zweite Gemeinde" }, Menu(main, "menuChangeSite").DropDownItems.Cast<ToolStripItem>().Select(i => i.Text));
+                Assert.Equal("Site 10", SiteConfiguration.LoadConfig("doc10").Title);
+                Assert.Equal(new[] { "Site 10", "Site 9", "Zweite Gemeinde" }, Menu(main, "menuChangeSite").DropDownItems.Cast<ToolStripItem>().Select(i => i.Text).OrderBy(t => t));
 
                 bool deleteOpenSite = true;
                 using (Use<SiteDlg>(dlg =>
@@ -83,16 +93,19 @@ namespace Mandatos.Tests
                     var delete = TestSite.Field<Button>(dlg, "buttonDelete");
                     list.Items.Cast<ListViewItem>().Single(i => i.Text == "Testgemeinde").Selected = true;
                     deleteOpenSite = delete.Enabled;
-                    list.SelectedItems.Clear();
-                    list.Items.Cast<ListViewItem>().Single(i => i.Text == "Zweite Gemeinde").Selected = true;
-                    delete.PerformClick();
+                    foreach (var other in new[] { "Zweite Gemeinde", "Site 9", "Site 10" })
+                    {
+                        list.SelectedItems.Clear();
+                        list.Items.Cast<ListViewItem>().Single(i => i.Text == other).Selected = true;
+                        delete.PerformClick();
+                    }
                     dlg.DialogResult = DialogResult.OK;
                 }))
                 {
                     Menu(main, "optionenToolStripMenuItem1").PerformClick();
                 }
                 Assert.False(deleteOpenSite);
-                Assert.False(Directory.Exists(Path.Combine(site.Root, "seldeza", "doc1")));
+                Assert.False(Directory.Exists(Path.Combine(site.Root, "seldeza", "doc11")));
                 Assert.False(Menu(main, "menuChangeSite").Available);
             }
         }

@@ -84,7 +84,7 @@ namespace Seldeza.Mandatos.Environment
         {
           if (int.TryParse(resolution, out vardecimal))
           {
-            num = vardecimal;
+            num = Math.Max(num, vardecimal);
           }
         }
       }
