@@ -1,7 +1,8 @@
 // Stand-in: a SessionNet server (the council information system Mandatos talks to), which can't
 // be had here. Its answers are computed from a data folder: meetings.xml lists the meetings and
-// their documents, the documents lie beside it named <donr, 8 digits>.<ext>.
-//   <meetings>
+// their documents and names the SessionNet version of the start page, the documents lie beside it
+// named <donr, 8 digits>.<ext>.
+//   <meetings version="450">
 //     <meeting sinr="1001" date="2026-12-10" time="17:00" gremium="Gemeinderat" title="...">
 //       <document donr="101" ext="pdf" typ="1" name="Einladung" />
 //   </meetings>
@@ -108,9 +109,14 @@ namespace StandInServers
             return DateTime.ParseExact((string)meeting.Attribute("date"), "yyyy-MM-dd", CultureInfo.InvariantCulture);
         }
 
+        private XElement Data()
+        {
+            return XDocument.Load(Path.Combine(_dataFolder, "meetings.xml")).Root;
+        }
+
         private XElement[] Meetings()
         {
-            return XDocument.Load(Path.Combine(_dataFolder, "meetings.xml")).Root.Elements("meeting").ToArray();
+            return Data().Elements("meeting").ToArray();
         }
 
         private XElement FindMeeting(int sinr)
@@ -133,7 +139,7 @@ namespace StandInServers
 
         private string StartPage()
         {
-            var html = new StringBuilder("<html><head><meta name=\"sessionnet\" content=\"440 Stand-in\" />"
+            var html = new StringBuilder("<html><head><meta name=\"sessionnet\" content=\"" + Esc((string)Data().Attribute("version")) + " Stand-in\" />"
                 + "<title>SessionNet</title></head><body><h1>SessionNet</h1>"
                 + "<form class=\"smclogon\" action=\"index.php\" method=\"post\"><input name=\"user\" /></form><ul>");
             foreach (var meeting in Meetings())

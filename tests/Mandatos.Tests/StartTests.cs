@@ -133,7 +133,7 @@ namespace Mandatos.Tests
             {
                 var online = TestSite.Field<NetWebControl>(main, "onlineWebControl");
                 Assert.Contains("SessionNet", TestSite.Field<TabControl>(main, "tabControl1").TabPages.Cast<TabPage>().Select(p => p.Text));
-                Assert.Equal(440, WebClientSessionNet.Version);
+                Assert.Equal(450, WebClientSessionNet.Version);
                 TestSite.Call(main, "OnOnlineWebControlNavigating", online, null);
                 Assert.Equal("Online", TestSite.Field<ToolStripStatusLabel>(main, "toolStripStatusLabel1").Text);
             }
