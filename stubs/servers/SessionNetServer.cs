@@ -139,10 +139,11 @@ namespace StandInServers
 
         private string StartPage()
         {
-            var html = new StringBuilder("<html><head><meta name=\"sessionnet\" content=\"" + Esc((string)Data().Attribute("version")) + " Stand-in\" />"
+            var data = Data();
+            var html = new StringBuilder("<html><head><meta name=\"sessionnet\" content=\"" + Esc((string)data.Attribute("version")) + " Stand-in\" />"
                 + "<title>SessionNet</title></head><body><h1>SessionNet</h1>"
                 + "<form class=\"smclogon\" action=\"index.php\" method=\"post\"><input name=\"user\" /></form><ul>");
-            foreach (var meeting in Meetings())
+            foreach (var meeting in data.Elements("meeting"))
             {
                 html.AppendFormat("<li>{0} {1} <a href=\"to0040.php?__ksinr={2}&amp;zip=7\">Sitzung herunterladen</a><ul>",
                     Date(meeting).ToString("dd.MM.yyyy", German), Esc((string)meeting.Attribute("gremium")), (int)meeting.Attribute("sinr"));
