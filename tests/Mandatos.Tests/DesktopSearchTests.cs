@@ -85,6 +85,7 @@ namespace Mandatos.Tests
                     Assert.Equal(2, Hits(second).Length);
                     Assert.Equal(5, Hits(first).Concat(Hits(second)).Distinct().Count());
                     Assert.Contains("Version: <a href=\"document:" + site.Doc("00000102_20261210_1200.txt"), first + second);
+                    Assert.Empty(Hits(Search(search, site, "desktopsearch:page3")));
                 }
             }
             finally

@@ -88,6 +88,10 @@ namespace Mandatos.Tests
                 var version = Directory.GetFiles(site.DocPath, "00000102_20*.txt").Single();
                 Assert.Matches(@"00000102_\d{8}_\d{4}\.txt$", version);
                 Assert.Contains("Ergänzung", File.ReadAllText(version));
+
+                // opened again: the watched copy is freed and opened with its changes
+                main.WebControlNavigating(null, new WebBrowserNavigatingEventArgs(new Uri("document:" + site.Doc("00000102.txt")), null));
+                Assert.Contains("Ergänzung", File.ReadAllText(site.Doc("temp/00000102.txt")));
             }
         }
 
@@ -157,6 +161,10 @@ namespace Mandatos.Tests
 
                 Assert.Equal(File.ReadAllBytes(site.Doc("00000101.pdf")), File.ReadAllBytes(Path.Combine(cloud, "mandatos", "00000101.pdf")));
                 Assert.Equal(new[] { "Upload Status: 201", "Dokument in Cloud gespeichert!" }, dialogs.Texts);
+
+                Registry.SetValue(@"HKEY_CURRENT_USER\Software\Seldeza\Mandatos\General", "SELDEZA Cloud URL", string.Format("http://127.0.0.1:{0}/", TestSite.FreePort()));
+                Cloud.ExportDocument(site.Doc("00000101.pdf"));
+                Assert.Equal("Fehler beim Upload des Dokuments!", dialogs.Texts.Last());
             }
         }
 
@@ -189,6 +197,14 @@ namespace Mandatos.Tests
                 Assert.True(e.Cancel);
                 Assert.Equal(File.ReadAllBytes(Path.Combine(site.ServerData, "00000101.pdf")), File.ReadAllBytes(site.Doc("00000101.pdf")));
                 Assert.Equal("Einladung Gemeinderat 10.12.2026", Tabs(main).OfType<BrowserDocControl>().Single().Text);
+
+                // the document file is locked: the program says so and goes on
+                using (File.Open(site.Doc("00000103.pdf"), FileMode.Create, FileAccess.ReadWrite, FileShare.None))
+                using (var dialogs = new Dialogs(DialogResult.OK))
+                {
+                    TestSite.Call(online, "OnNavigating", new WebBrowserNavigatingEventArgs(new Uri("download:00000103.pdf?" + Bridge.GetDocumentQueryStringV44(103, "pdf")), null));
+                    Assert.Equal(new[] { "Das Dokument konnte nicht aus SessionNet geladen werden." }, dialogs.Texts);
+                }
             }
         }
 
@@ -226,6 +242,24 @@ namespace Mandatos.Tests
                 Assert.StartsWith("<a href=\"document:" + site.Doc("00000101.pdf") + "\"", link);
                 Assert.Contains(imageFolder + "pdf_local.gif", link);
             }
+        }
+
+        [Fact]
+        public void RemovingAVersionKeepsTheDatesOfTheOtherVersions()
+        {
+            SessionDocument.DocumentPath = Path.GetTempPath();
+            var document = new SessionDocument(DocumentItemType.SessionNet, new DateTime(2026, 12, 1), 99999999, "Test", "pdf");
+            var dates = new[] { new DateTime(2026, 12, 2), new DateTime(2026, 12, 3), new DateTime(2026, 12, 4) };
+            foreach (var date in dates)
+            {
+                document.AddVersion(date);
+            }
+
+            document.RemoveVersion(DocumentItemType.Version2);
+            Assert.Equal(new DateTime?[] { dates[2], dates[0] }, new[] { document.Version1CreationDate, document.Version2CreationDate });
+            document.RemoveVersion(DocumentItemType.Version1);
+            Assert.Equal(dates[0], document.Version1CreationDate);
+            Assert.Equal(DocumentItemType.SessionNet | DocumentItemType.Version1, document.DocumentItemTypes);
         }
 
         [Fact]

@@ -110,8 +110,9 @@ namespace Mandatos.Tests
         public void DirectoryHelpersDeleteFilesRecursivelyAndCopyOverReadOnlyFiles()
         {
             var root = Path.Combine(Path.GetTempPath(), Guid.NewGuid().ToString("N"));
-            Directory.CreateDirectory(Path.Combine(root, "sub"));
+            Directory.CreateDirectory(Path.Combine(root, "sub", "deeper"));
             File.WriteAllText(Path.Combine(root, "a.txt"), "a");
+            File.WriteAllText(Path.Combine(root, "sub", "deeper", "c.txt"), "c");
             File.WriteAllText(Path.Combine(root, "sub", "b.txt"), "b");
             File.SetAttributes(Path.Combine(root, "sub", "b.txt"), FileAttributes.ReadOnly);
 
@@ -120,7 +121,7 @@ namespace Mandatos.Tests
 
             XDirectory.DeleteFiles(root, true);
             Assert.Empty(Directory.GetFiles(root, "*", SearchOption.AllDirectories));
-            Assert.True(Directory.Exists(Path.Combine(root, "sub")));
+            Assert.Empty(Directory.GetDirectories(root));
             Assert.Throws<ArgumentNullException>(() => XDirectory.CreateDirectory(""));
         }
 

@@ -1,9 +1,12 @@
 using System;
 using System.Globalization;
 using System.IO;
+using System.Linq;
 using System.Windows.Forms;
+using Seldeza.Mandatos.Environment;
 using Seldeza.Mandatos.SessionNet;
 using Seldeza.SessionNet.LocalInformations;
+using StandInServers;
 using Xunit;
 
 namespace Mandatos.Tests
@@ -56,6 +59,28 @@ namespace Mandatos.Tests
                 var month = File.ReadAllText(site.Doc("html/mymeetings202612.htm"));
                 Assert.Contains("href=\"index_si_1001.htm\"", month);
                 Assert.Contains("href=\"sessionnet_to1002.htm\"", month);
+            }
+        }
+
+        [Fact]
+        public void SessionDownloadMovesDocumentsWithoutMetadataAndDeletesABrokenZip()
+        {
+            using (var site = new TestSite().Open())
+            using (var dialogs = new Dialogs(DialogResult.OK))
+            {
+                // the site's SessionNet has no metadata of the session's documents
+                var empty = Path.Combine(site.Root, "empty");
+                Directory.CreateDirectory(empty);
+                File.WriteAllText(Path.Combine(empty, "meetings.xml"), "<meetings version=\"450\" />");
+                UserContext.SiteConfig.BaseUrl = site.StartServer(port => new SessionNetServer(port, empty));
+                Assert.True(Bridge.DownloadSitzungKomplett(site.BaseUrl + "to0040.php?__ksinr=1001&zip=7"));
+                Assert.True(File.Exists(site.Doc("00000101.pdf")));
+                Assert.True(File.Exists(site.Doc("00000102.txt")));
+
+                // the answer is no zip
+                Bridge.DownloadSitzungKomplett(site.BaseUrl + "mandatos.htm?__ksinr=1001&zip=7");
+                Assert.Equal("Fehler beim Entpacken der Dateien", dialogs.Texts.Last());
+                Assert.False(File.Exists(site.Doc("temp/testfile.zip")));
             }
         }
 

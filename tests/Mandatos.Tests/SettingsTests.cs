@@ -124,7 +124,7 @@ namespace Mandatos.Tests
                         TestSite.Field<TextBox>(dlg, "textBoxAddress").Text = "127.0.0.1";
                         TestSite.Field<TextBox>(dlg, "textBoxPort").Text = "3128";
                         TestSite.Field<TextBox>(dlg, "textBoxUser").Text = "proxyuser";
-                        TestSite.Field<TextBox>(dlg, "textBoxPassword").Text = "geheim";
+                        TestSite.Field<TextBox>(dlg, "textBoxPassword").Text = "Grüße";
                         TestSite.Field<CheckBox>(dlg, "checkBoxAutomaticDownload").Checked = true;
                         TestSite.Field<CheckBox>(dlg, "checkBoxOfflineProfile").Checked = true;
                         TestSite.Field<Button>(dlg, "buttonOk").PerformClick();
@@ -153,7 +153,7 @@ namespace Mandatos.Tests
                     {
                         Menu(main, "toolStripMenuItem1").PerformClick();
                     }
-                    Assert.Equal(new[] { "127.0.0.1", "3128", "proxyuser", "geheim", "True", "True", "True" }, shown);
+                    Assert.Equal(new[] { "127.0.0.1", "3128", "proxyuser", "Grüße", "True", "True", "True" }, shown);
                 }
                 finally
                 {

@@ -122,6 +122,17 @@ namespace Mandatos.Tests
                     Assert.Equal(site.BaseUrl, SiteConfiguration.LoadConfig("doc").BaseUrl);
                     Assert.Contains("SessionNet", TestSite.Field<TabControl>(main, "tabControl1").TabPages.Cast<TabPage>().Select(p => p.Text));
                 }
+
+                // cancelled: the dialog is not asked again, the SessionNet tab is hidden
+                site.WriteConfig("doc", "Testgemeinde", "ftp://127.0.0.1/");
+                asked = 0;
+                using (var dialogs = new Dialogs((form, text) => (form is BaseUrlDlg && ++asked > 0) ? DialogResult.Cancel : DialogResult.OK))
+                using (var main = new FMain(null))
+                {
+                    Assert.Equal(1, asked);
+                    Assert.Contains(dialogs.Texts, t => t.StartsWith("Die eingegebene SessionNet-Adresse ist ungültig."));
+                    Assert.DoesNotContain("SessionNet", TestSite.Field<TabControl>(main, "tabControl1").TabPages.Cast<TabPage>().Select(p => p.Text));
+                }
             }
         }
 

@@ -289,10 +289,6 @@ namespace Mandatos
                         }
                     }
                 }
-                else
-                {
-                    Cloud.ExportDocument(Path.Combine(Manager.DocumentPath, "00000241.pdf"));
-                }
 
             }
             catch (Exception exception)
@@ -774,7 +770,7 @@ namespace Mandatos
                 UserContext.SiteConfig.BaseUrl = dlg.BaseUrl;
                 SiteConfiguration.SaveConfig(UserContext.SiteConfig);
             }
-            return GetSessionNetUri(true);
+            return showBaseUrlDlg ? GetSessionNetUri(true) : null;
         }
 
         private void ShowRequestedHelp(object sender, EventArgs e)

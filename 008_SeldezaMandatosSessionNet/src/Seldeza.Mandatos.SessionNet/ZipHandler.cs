@@ -39,7 +39,7 @@ namespace Seldeza.Mandatos.SessionNet
                 else
                     MessageBox.Show("Fehler beim Entpacken der Dateien");
             }
-            catch (IOException)
+            catch (Exception ex) when (ex is IOException || ex is ZipException)
             {
                 MessageBox.Show("Fehler beim Entpacken der Dateien");
             }
@@ -97,7 +97,7 @@ namespace Seldeza.Mandatos.SessionNet
                         {
                             var response = webclient.DownloadMetadataDokument(dnr);
                             if (response == null)
-                                break;
+                                continue;
                             var path = Path.Combine(UserContext.SiteConfig.XmlPath,
                                                     SessionDocument.GetMetaDataFileName(dnr));
                             File.WriteAllBytes(path, response);

@@ -85,7 +85,8 @@ namespace Seldeza.SessionNet.LocalInformations
 		public void ChangeDownloadHtml( HtmlElement element, string fileName, string tooltip, string picture )
 		{
 			element.OuterHtml = "<span style=\"color:gray\" title=\"Das hier zu erwartende Dokument befindet sich nicht im Dokumentverzeichnis. "
-			                    + "Zum Download wechseln Sie in das Register SessionNet.\">" + element.InnerHtml + " (nicht vorhanden)</span>";
+			                    + "Zum Download wechseln Sie in das Register SessionNet.\">" + element.InnerHtml + " (nicht vorhanden)</span>"
+			                    + WriteHtmlDocumentVersionsFound();
 		}
 
 		#endregion
@@ -106,7 +107,6 @@ namespace Seldeza.SessionNet.LocalInformations
 			if ( ( docStatus & 2 ) != 2 )
 			{
 				ChangeDownloadHtml( element, fileName, Res.DownloadDocument, "pdf_download.gif" );
-				addHtml += WriteHtmlDocumentVersionsFound();
 			}
 			else
 			{

@@ -11,7 +11,8 @@ namespace Seldeza.IO
 
 		  if ( true == deleteDirectories )
 		  { foreach( string dirPath in Directory.GetDirectories(path) )
-		    { DeleteFiles (dirPath);
+		    { DeleteFiles (dirPath, true);
+		      Directory.Delete (dirPath);
 		    }
 		  }
 

@@ -10,13 +10,14 @@ namespace Mandatos
     internal class Cloud
     {
         private static AutoResetEvent _autoResetEvent;
+        private static int _statusCode;
 
         public static void ExportDocument(string document)
         {
             Debug.Listeners.Add(new ConsoleTraceListener());
             WebDAVClient client = new WebDAVClient();
-            client.User = "CLOUD_USER";
-            client.Pass = "CLOUD_PASSWORD";
+            client.User = XApplication.GetRegistryString("General", "SELDEZA Cloud User", string.Empty);
+            client.Pass = XApplication.GetRegistryString("General", "SELDEZA Cloud Password", string.Empty);
             client.Server = XApplication.GetRegistryString("General", "SELDEZA Cloud URL",
                 "http://cloud.example/owncloud/owncloud/remote.php/webdav");
             if (string.IsNullOrEmpty(client.Server))
@@ -44,11 +45,12 @@ namespace Mandatos
             // upload the document
             c.Upload(file, "mandatos/" + fileName);
 
-            return true;
+            return _autoResetEvent.WaitOne() && _statusCode >= 200 && _statusCode < 300;
         }
 
         private static void OnUploadComplete(int statusCode, object state)
         {
+            _statusCode = statusCode;
             MessageBox.Show(string.Format("Upload Status: {0}", statusCode));
             _autoResetEvent.Set();
         }

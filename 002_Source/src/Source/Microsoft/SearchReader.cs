@@ -118,7 +118,7 @@ namespace Seldeza.DesktopSearch.Microsoft
                 OpenInternal();
             }
 
-            while (position > Position)
+            while (position > Position && !_eof)
             {
                 GetNextSearchResult();
             }
@@ -276,7 +276,7 @@ namespace Seldeza.DesktopSearch.Microsoft
                     {
                         searchFolder = Configuration.SearchFolder.Substring(docRootIndex);
                     }
-                    if (originalSearchPath.Contains(searchFolder) && !Directory.Exists(localSearchPath))
+                    if (originalSearchPath.Contains(searchFolder.ToLower()) && !Directory.Exists(localSearchPath))
                     {
                         int versionSeparator = localSearchPath.LastIndexOf("\\");
                         versionSeparator = localSearchPath.LastIndexOf("\\", versionSeparator - 1);

@@ -176,6 +176,8 @@ namespace Seldeza.Mandatos.Document
 			switch (version)
 			{
 				case DocumentItemType.Version1:
+					Version1CreationDate = Version2CreationDate;
+					Version2CreationDate = Version3CreationDate;
 					if (DocumentItemType.Version3 == (DocumentItemTypes & DocumentItemType.Version3))
 					{
 						DocumentItemTypes &= ~DocumentItemType.Version3;
@@ -195,11 +197,9 @@ namespace Seldeza.Mandatos.Document
 					{
 						throw new InvalidOperationException("Version1 ist nicht vorhanden");
 					}
-
-					Version1CreationDate = Version2CreationDate;
-					Version2CreationDate = Version3CreationDate;
 					break;
 				case DocumentItemType.Version2:
+					Version2CreationDate = Version3CreationDate;
 					if (DocumentItemType.Version3 == (DocumentItemTypes & DocumentItemType.Version3))
 					{
 						DocumentItemTypes &= ~DocumentItemType.Version3;
@@ -214,8 +214,6 @@ namespace Seldeza.Mandatos.Document
 					{
 						throw new InvalidOperationException("Version2 ist nicht vorhanden");
 					}
-
-					Version2CreationDate = Version3CreationDate;
 					break;
 				case DocumentItemType.Version3:
 					if (DocumentItemType.Version3 == (DocumentItemTypes & DocumentItemType.Version3))

@@ -267,7 +267,7 @@ namespace Seldeza.Mandatos.Environment
       try
       {
         var unprotectedData = ProtectedData.Unprotect(value, null, DataProtectionScope.CurrentUser);
-        password = System.Text.Encoding.ASCII.GetString(unprotectedData);
+        password = System.Text.Encoding.UTF8.GetString(unprotectedData);
       }
       catch
       {
@@ -289,7 +289,7 @@ namespace Seldeza.Mandatos.Environment
       if (password != null)
       {
         var bytes = password.ToCharArray();
-        return ProtectedData.Protect(System.Text.Encoding.ASCII.GetBytes(bytes), null, DataProtectionScope.CurrentUser);
+        return ProtectedData.Protect(System.Text.Encoding.UTF8.GetBytes(bytes), null, DataProtectionScope.CurrentUser);
       }
 
       return null;

@@ -81,7 +81,7 @@ namespace Seldeza.SessionNet.Client
                     return true;
                 }
             }
-            catch (WebException ex)
+            catch (Exception ex) when (ex is WebException || ex is IOException)
             {
                 Trace.WriteLine("BrowserDocument.DownloadDocument(" + queryString + ") - Exception" + Environment.NewLine + ex);
                 return false;

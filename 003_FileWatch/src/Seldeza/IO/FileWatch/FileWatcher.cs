@@ -117,7 +117,10 @@ namespace Seldeza.IO.FileWatch {
 
         private void CanLockExclusive(string fileName) {
 			var path = Path.Combine(_directory, fileName);
-			Seldeza.XSystem.XFile.Delete(path);
+			if(File.Exists(path)) {
+				using(File.Open(path, FileMode.Open, FileAccess.ReadWrite, FileShare.None)) {
+				}
+			}
 		}
 
 		private void CreateFileWatcher() {
