@@ -57,7 +57,7 @@ namespace Mandatos
             {
                 InitializeComponent();
                 RefreshSiteMenu();
-                aktualisierenToolStripMenuItem1.Visible = false;
+                aktualisierenToolStripMenuItem.Visible = false;
                 Name = "Main";
                 SetFormLayout(FormStartPosition.Manual);
                 tabControl1.Selected += OnTabSelected;
@@ -485,7 +485,7 @@ namespace Mandatos
             new OptionDlg().ShowDialog();
         }
 
-        private void OnOptionenClick(object sender, EventArgs e)
+        private void OnKonfigurationen(object sender, EventArgs e)
         {
             var dlg = new SiteDlg();
             dlg.ShowDialog();
@@ -825,7 +825,7 @@ namespace Mandatos
 
         /// <summary>
         ///   Erforderliche Methode für die Designerunterstützung. 
-        ///   D not modify.
+        ///   Do not modify.
         /// </summary>
         private void InitializeComponent()
         {
@@ -870,10 +870,10 @@ namespace Mandatos
             importDokumentkatalogToolStripMenuItem = new ToolStripMenuItem();
             toolStripSeparator1 = new ToolStripSeparator();
             beendenToolStripMenuItem = new ToolStripMenuItem();
-            aktualisierenToolStripMenuItem1 = new ToolStripMenuItem();
+            aktualisierenToolStripMenuItem = new ToolStripMenuItem();
             extrasToolStripMenuItem = new ToolStripMenuItem();
-            optionenToolStripMenuItem1 = new ToolStripMenuItem();
-            toolStripMenuItem1 = new ToolStripMenuItem();
+            konfigurationenToolStripMenuItem = new ToolStripMenuItem();
+            optionenToolStripMenuItem = new ToolStripMenuItem();
             cmCloud = new ToolStripMenuItem();
             tabControl1.SuspendLayout();
             tabPage1.SuspendLayout();
@@ -1216,7 +1216,7 @@ namespace Mandatos
             // 
             // menuStrip1
             // 
-            menuStrip1.Items.AddRange(new ToolStripItem[] { dateiToolStripMenuItem, aktualisierenToolStripMenuItem1, extrasToolStripMenuItem });
+            menuStrip1.Items.AddRange(new ToolStripItem[] { dateiToolStripMenuItem, aktualisierenToolStripMenuItem, extrasToolStripMenuItem });
             menuStrip1.Location = new System.Drawing.Point(0, 0);
             menuStrip1.Name = "menuStrip1";
             menuStrip1.Size = new System.Drawing.Size(800, 24);
@@ -1263,34 +1263,34 @@ namespace Mandatos
             beendenToolStripMenuItem.Text = "Beenden";
             beendenToolStripMenuItem.Click += OnClose;
             // 
-            // aktualisierenToolStripMenuItem1
+            // aktualisierenToolStripMenuItem
             // 
-            aktualisierenToolStripMenuItem1.Name = "aktualisierenToolStripMenuItem1";
-            aktualisierenToolStripMenuItem1.ShortcutKeys = Keys.F5;
-            aktualisierenToolStripMenuItem1.Size = new System.Drawing.Size(87, 20);
-            aktualisierenToolStripMenuItem1.Text = "Aktualisieren";
-            aktualisierenToolStripMenuItem1.Click += OnRefresh;
+            aktualisierenToolStripMenuItem.Name = "aktualisierenToolStripMenuItem";
+            aktualisierenToolStripMenuItem.ShortcutKeys = Keys.F5;
+            aktualisierenToolStripMenuItem.Size = new System.Drawing.Size(87, 20);
+            aktualisierenToolStripMenuItem.Text = "Aktualisieren";
+            aktualisierenToolStripMenuItem.Click += OnRefresh;
             // 
             // extrasToolStripMenuItem
             // 
-            extrasToolStripMenuItem.DropDownItems.AddRange(new ToolStripItem[] { optionenToolStripMenuItem1, toolStripMenuItem1 });
+            extrasToolStripMenuItem.DropDownItems.AddRange(new ToolStripItem[] { konfigurationenToolStripMenuItem, optionenToolStripMenuItem });
             extrasToolStripMenuItem.Name = "extrasToolStripMenuItem";
             extrasToolStripMenuItem.Size = new System.Drawing.Size(49, 20);
             extrasToolStripMenuItem.Text = "Extras";
             // 
-            // optionenToolStripMenuItem1
+            // konfigurationenToolStripMenuItem
             // 
-            optionenToolStripMenuItem1.Name = "optionenToolStripMenuItem1";
-            optionenToolStripMenuItem1.Size = new System.Drawing.Size(244, 22);
-            optionenToolStripMenuItem1.Text = "Konfigurationen...";
-            optionenToolStripMenuItem1.Click += OnOptionenClick;
+            konfigurationenToolStripMenuItem.Name = "konfigurationenToolStripMenuItem";
+            konfigurationenToolStripMenuItem.Size = new System.Drawing.Size(244, 22);
+            konfigurationenToolStripMenuItem.Text = "Konfigurationen...";
+            konfigurationenToolStripMenuItem.Click += OnKonfigurationen;
             // 
-            // toolStripMenuItem1
+            // optionenToolStripMenuItem
             // 
-            toolStripMenuItem1.Name = "toolStripMenuItem1";
-            toolStripMenuItem1.Size = new System.Drawing.Size(244, 22);
-            toolStripMenuItem1.Text = "Optionen...                                     ";
-            toolStripMenuItem1.Click += OnOptionen;
+            optionenToolStripMenuItem.Name = "optionenToolStripMenuItem";
+            optionenToolStripMenuItem.Size = new System.Drawing.Size(244, 22);
+            optionenToolStripMenuItem.Text = "Optionen...                                     ";
+            optionenToolStripMenuItem.Click += OnOptionen;
             // 
             // cmCloud
             // 
@@ -1364,13 +1364,13 @@ namespace Mandatos
         private ToolStripButton toolStrip3_RefreshButton;
         private ToolStripMenuItem dateiToolStripMenuItem;
         private ToolStripMenuItem beendenToolStripMenuItem;
-        private ToolStripMenuItem aktualisierenToolStripMenuItem1;
+        private ToolStripMenuItem aktualisierenToolStripMenuItem;
         private ToolStripMenuItem importDokumentkatalogToolStripMenuItem;
         private ToolStripMenuItem extrasToolStripMenuItem;
-        private ToolStripMenuItem optionenToolStripMenuItem1;
+        private ToolStripMenuItem konfigurationenToolStripMenuItem;
         private ToolStripMenuItem menuChangeSite;
         private ToolStripMenuItem menu1ToolStripMenuItem;
-        private ToolStripMenuItem toolStripMenuItem1;
+        private ToolStripMenuItem optionenToolStripMenuItem;
         private ToolStripSeparator toolStripSeparator1;
         private ToolStripMenuItem cmRefresh;
         private ToolStripMenuItem cmPrint;

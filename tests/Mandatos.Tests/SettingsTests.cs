@@ -78,7 +78,7 @@ namespace Mandatos.Tests
                     dlg.DialogResult = DialogResult.OK;
                 }))
                 {
-                    Menu(main, "optionenToolStripMenuItem1").PerformClick();
+                    Menu(main, "konfigurationenToolStripMenuItem").PerformClick();
                 }
                 var created = SiteConfiguration.LoadConfig("doc11");
                 Assert.Equal("Zweite Gemeinde", created.Title);
@@ -102,7 +102,7 @@ namespace Mandatos.Tests
                     dlg.DialogResult = DialogResult.OK;
                 }))
                 {
-                    Menu(main, "optionenToolStripMenuItem1").PerformClick();
+                    Menu(main, "konfigurationenToolStripMenuItem").PerformClick();
                 }
                 Assert.False(deleteOpenSite);
                 Assert.False(Directory.Exists(Path.Combine(site.Root, "seldeza", "doc11")));
@@ -130,7 +130,7 @@ namespace Mandatos.Tests
                         TestSite.Field<Button>(dlg, "buttonOk").PerformClick();
                     }))
                     {
-                        Menu(main, "toolStripMenuItem1").PerformClick();
+                        Menu(main, "optionenToolStripMenuItem").PerformClick();
                     }
 
                     Assert.Equal(1, Registry.GetValue(Key + "ProxyServer", "UseProxy", 0));
@@ -151,7 +151,7 @@ namespace Mandatos.Tests
                         dlg.DialogResult = DialogResult.Cancel;
                     }))
                     {
-                        Menu(main, "toolStripMenuItem1").PerformClick();
+                        Menu(main, "optionenToolStripMenuItem").PerformClick();
                     }
                     Assert.Equal(new[] { "127.0.0.1", "3128", "proxyuser", "Grüße", "True", "True", "True" }, shown);
                 }
