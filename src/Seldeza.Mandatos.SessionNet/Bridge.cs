@@ -123,8 +123,8 @@ namespace Seldeza.Mandatos.SessionNet
             try
             {
                 using (WebClientSessionNet webClientSessionNet = new WebClientSessionNet(
-                    Seldeza.Mandatos.Environment.UserContext.SiteConfig.BaseUrl,
-                    Seldeza.Mandatos.Environment.UserContext.SiteConfig.SessionNetType))
+                    UserContext.SiteConfig.BaseUrl,
+                    UserContext.SiteConfig.SessionNetType))
                 {
                     string zipFile = Path.Combine(ZipHandler.TempPath, "testfile.zip");
                     webClientSessionNet.DownloadZipFile(url, zipFile);
@@ -157,7 +157,7 @@ namespace Seldeza.Mandatos.SessionNet
         {
             string url = GetUrlDownloadSitzungKomplettFromLocalLink(uri);
 
-            return !string.IsNullOrEmpty(url) ? DownloadSitzungKomplett(url) : false;
+            return !string.IsNullOrEmpty(url) && DownloadSitzungKomplett(url);
         }
 
         /// <summary>
@@ -233,7 +233,7 @@ namespace Seldeza.Mandatos.SessionNet
         public static string GetDocExtensionFromHtml(HtmlElement element)
         {
             // Validierung
-            if ((HtmlElement)null == element)
+            if (null == element)
             {
                 return string.Empty;
             }
@@ -296,8 +296,8 @@ namespace Seldeza.Mandatos.SessionNet
         /// <returns>URI-Query-String für die Dokumenten-Abfrage</returns>
         public static string GetDocumentQueryString(HtmlElement parentElement)
         {
-            Trace.WriteLine("NetWebControl.GetDocControl1ElementsAsQueryString");
-            if ((HtmlElement)null == parentElement)
+            Trace.WriteLine("Bridge.GetDocumentQueryString");
+            if (null == parentElement)
             {
                 return string.Empty;
             }
@@ -346,7 +346,7 @@ namespace Seldeza.Mandatos.SessionNet
         public static void InsertLogOnInformationInPage(HtmlDocument document)
         {
             // Validation
-            if ((HtmlDocument)null == document)
+            if (null == document)
             {
                 return;
             }
@@ -369,7 +369,7 @@ namespace Seldeza.Mandatos.SessionNet
         /// <returns>true - Web-Call</returns>
         public static bool IsDocumentLink(HtmlElement element)
         {
-            if ((HtmlElement)null == element)
+            if (null == element)
             {
                 return false;
             }
@@ -410,9 +410,7 @@ namespace Seldeza.Mandatos.SessionNet
             // get the SessionNet URI
             string sessionNetDownload = uri.ToString();
             return sessionNetDownload.Contains(PageNameDownloadSitzung)
-                   && sessionNetDownload.Contains(".htm")
-                   ? true
-                   : false;
+                   && sessionNetDownload.Contains(".htm");
         }
 
         /// <summary>
@@ -499,9 +497,9 @@ namespace Seldeza.Mandatos.SessionNet
                 return null;
             }
 
-            string url = Seldeza.Mandatos.Environment.UserContext.SiteConfig.BaseUrl +
+            string url = UserContext.SiteConfig.BaseUrl +
                         PageNameTagesordnung + 
-                        Seldeza.Mandatos.Environment.UserContext.SiteConfig.SessionNetType +
+                        UserContext.SiteConfig.SessionNetType +
                         "?" +
                         QueryParamNameSinr +
                         sinr + "&" +

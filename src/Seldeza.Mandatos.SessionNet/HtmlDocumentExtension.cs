@@ -19,7 +19,7 @@ namespace Seldeza.Mandatos.SessionNet
         {
             CookieContainer cookieContainer = null;
 
-            if (htmlDocument != (HtmlDocument)null)
+            if (htmlDocument != null)
             {
                 cookieContainer = new CookieContainer();
 

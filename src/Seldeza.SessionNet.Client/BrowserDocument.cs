@@ -34,7 +34,7 @@ namespace Seldeza.SessionNet.Client
 
         public HtmlElement ActiveElement
         {
-            get { return HtmlDocument != (HtmlDocument)null ? HtmlDocument.ActiveElement : null; }
+            get { return HtmlDocument != null ? HtmlDocument.ActiveElement : null; }
         }
 
         public HtmlDocument HtmlDocument { get; set; }
@@ -139,7 +139,7 @@ namespace Seldeza.SessionNet.Client
 
         public void ModifyAllDocLinks()
         {
-            if (HtmlDocument == (HtmlDocument)null)
+            if (HtmlDocument == null)
             {
                 return;
             }
