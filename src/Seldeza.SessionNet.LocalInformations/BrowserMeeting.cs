@@ -27,29 +27,29 @@ namespace Seldeza.SessionNet.LocalInformations
 
 		#region Methoden
 
-		public override void GetImage( DocumentItem.State zustand, string fileName, out string image, out string altText )
+		public override void GetImage( DocumentItem.State state, string fileName, out string image, out string altText )
 		{
 			image = ImgFolder;
-			switch ( zustand )
+			switch ( state )
 			{
 				case DocumentItem.State.DocumentNeedsDownload:
-					image += "pdf.gif";
+					image += DocumentOld.PictureDefault;
 					altText = Res.DownloadDocument;
 					break;
 
 				case DocumentItem.State.DocumentIsStored:
-					image += "pdf_local.gif";
+					image += DocumentOld.PictureFound;
 					altText = Res.FoundDocument;
 					break;
 
 				case DocumentItem.State.VersionIsStored:
 					string strLocalDate = File.GetLastWriteTime( fileName ).ToString();
-					image += "pdf_version_undef.gif";
+					image += DocumentOld.PictureVersionFoundUndef;
 					altText = Res.DocumentVersion + strLocalDate + Environment.NewLine + Res.OpenDocumentVersion;
 					break;
 
 				default:
-					image += "pdf.gif";
+					image += DocumentOld.PictureDefault;
 					altText = Res.DownloadDocument;
 					break;
 			}
@@ -60,12 +60,12 @@ namespace Seldeza.SessionNet.LocalInformations
 			}
 		}
 
-		public override int ModifyDocLink( HtmlElement htmlE, int position )
+		public override int ModifyDocLink( HtmlElement element, int position )
 		{
 			int docStatus = -1;
 			// DocLink-Status ermitteln
-			IHTMLAnchorElement htmlEName = ( IHTMLAnchorElement )htmlE.DomElement;
-			string docLink = htmlEName.nameProp;
+			IHTMLAnchorElement anchor = ( IHTMLAnchorElement )element.DomElement;
+			string docLink = anchor.nameProp;
 
 			if ( !String.IsNullOrEmpty( docLink ) )
 			{
@@ -76,7 +76,7 @@ namespace Seldeza.SessionNet.LocalInformations
 					_files = null;
 					string fileExtension = Path.GetExtension( docLink ).Substring( 1 );
 					docStatus = DocumentOld.GetDocumentStatus( donr, fileExtension, out _files );
-					WriteControlLayout( htmlE, docStatus, fileName, SessionDocument.GetFilePath( donr, fileExtension ) );
+					WriteControlLayout( element, docStatus, fileName, SessionDocument.GetFilePath( donr, fileExtension ) );
 				}
 			}
 			return docStatus;
@@ -104,14 +104,14 @@ namespace Seldeza.SessionNet.LocalInformations
 		{
 			string newHtml = string.Empty;
 			string addHtml = string.Empty;
-			if ( ( docStatus & 2 ) != 2 )
+			if ( ( docStatus & ( int )DocumentItem.State.ExistsLocal ) == 0 )
 			{
-				ChangeDownloadHtml( element, fileName, Res.DownloadDocument, "pdf_download.gif" );
+				ChangeDownloadHtml( element, fileName, Res.DownloadDocument, DocumentOld.PictureNotFound );
 			}
 			else
 			{
 				newHtml += GetCodeDocumentLink( fileName, DocumentItem.State.DocumentIsStored, false );
-				if ( ( docStatus & 4 ) == 4 )
+				if ( ( docStatus & ( int )DocumentItem.State.HasVersions ) != 0 )
 				{
 					newHtml += WriteHtmlDocumentVersionsFound();
 				}

@@ -302,18 +302,18 @@ namespace Seldeza.SessionNet.LocalInformations
 		{
 			Cursor.Current = Cursors.WaitCursor;
 
-			string weiter = url.Substring( url.IndexOf( "mymeetings", StringComparison.Ordinal ) );
+			string calendarPage = url.Substring( url.IndexOf( "mymeetings", StringComparison.Ordinal ) );
 
 			if ( -1 != url.IndexOf( "mymeetings000000", StringComparison.Ordinal ) )
 			{
 				return;
 			}
 
-			if ( weiter != _startUrl )
+			if ( calendarPage != _startUrl )
 			{
 				e.Cancel = true;
 				int month, year;
-				Kalender.ExtractDateFromUrl( weiter, out month, out year );
+				Kalender.ExtractDateFromUrl( calendarPage, out month, out year );
 
 				string newFileName = Kalender.CreateKalenderFile( month, year );
 				if ( String.IsNullOrEmpty( newFileName ) )
