@@ -145,7 +145,7 @@ namespace Seldeza.Mandatos.SessionNet
         {
             string xmlfilename = Path.Combine(UserContext.SiteConfig.XmlPath, "mymeetings.xml");
 
-            string editedLocalMeetings = string.Format("<?xml version=\"1.0\" ?>"
+            string emptyMeetingsXml = string.Format("<?xml version=\"1.0\" ?>"
                                                  + "<sessionnet><header_si>"
                                                  + "<cmonat mmmm='{0}' />"
                                                  + "<cjahr>{1}</cjahr>"
@@ -153,7 +153,7 @@ namespace Seldeza.Mandatos.SessionNet
                                                  new DateTime(jahr, monat, 1).ToString("MMMM", CultureInfo.CurrentCulture),
                                                  jahr);
 
-            File.WriteAllText(xmlfilename, editedLocalMeetings);
+            File.WriteAllText(xmlfilename, emptyMeetingsXml);
             return CreateHtmlFile(xmlfilename, monat, jahr);
         }
 

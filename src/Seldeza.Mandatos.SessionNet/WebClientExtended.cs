@@ -35,7 +35,7 @@ namespace Seldeza.Mandatos.SessionNet
         {
             get
             {
-                return this._container ?? (this._container = new System.Net.CookieContainer());
+                return this._container ?? (this._container = new CookieContainer());
             }
 
             set

@@ -54,7 +54,7 @@ namespace Seldeza.Mandatos.SessionNet
                 url = _baseUrl + "getfile." + _sessionNetType;
 
             var response = UploadFormData(url, queryString);
-            if (!CheckResponeDownloadDokument(response))
+            if (!CheckResponseDownloadDokument(response))
             {
                 Trace.WriteLine("WebClientSessionNet.DownloadDocument - Error");
                 return null;
@@ -117,7 +117,7 @@ namespace Seldeza.Mandatos.SessionNet
             Method = WebClientMethod.Get;
             var bytes = DownloadData(address: url);
             Trace.WriteLine("WebClientSessionNet.DownloadSitzungKomplett - End");
-            LastError = CheckResponeSitzungKomplett(bytes);
+            LastError = CheckResponseSitzungKomplett(bytes);
             if (LastError != ResultOk)
             {
                 Trace.WriteLine("WebClientSessionNet.DownloadSitzungKomplett(" + url + ") - Fehler Download");
@@ -135,7 +135,7 @@ namespace Seldeza.Mandatos.SessionNet
             Trace.WriteLine("WebClientSessionNet.DownloadZipFile - End");
         }
 
-        private static bool CheckResponeDownloadDokument(byte[] response)
+        private static bool CheckResponseDownloadDokument(byte[] response)
         {
             if (response.Length > 0)
             {
@@ -147,13 +147,13 @@ namespace Seldeza.Mandatos.SessionNet
             return false;
         }
 
-        private static int CheckResponeSitzungKomplett(byte[] bytes)
+        private static int CheckResponseSitzungKomplett(byte[] bytes)
         {
             if (bytes.Length == 0)
                 return ResultError;
             if (Encoding.UTF8.GetString(bytes).StartsWith("<!DOCTYPE", StringComparison.Ordinal))
             {
-                Trace.WriteLine("WebClientSessionNet.CheckResponeSitzungKomplett() - In SessionNet nicht angemeldet");
+                Trace.WriteLine("WebClientSessionNet.CheckResponseSitzungKomplett() - In SessionNet nicht angemeldet");
                 return ResultNotLoggedIn;
             }
             return ResultOk;
@@ -215,7 +215,7 @@ namespace Seldeza.Mandatos.SessionNet
 
         public static int GetSessionNetVersion(Uri address)
         {
-            Trace.WriteLine("WebClientExtended.GetSessionNetVersion(" + address + ")");
+            Trace.WriteLine("WebClientSessionNet.GetSessionNetVersion(" + address + ")");
             int version = 0;
             try
             {
@@ -223,13 +223,13 @@ namespace Seldeza.Mandatos.SessionNet
                 if (client.Credentials == null)
                     client.UseDefaultCredentials = true;
                 var response = client.DownloadData(address);
-                string s = new Regex("meta name=\"sessionnet\" content=\"(.*)").Match(
+                string content = new Regex("meta name=\"sessionnet\" content=\"(.*)").Match(
                     Encoding.UTF8.GetString(response)).Groups[1].ToString();
-                if (string.IsNullOrEmpty(s))
+                if (string.IsNullOrEmpty(content))
                     return 0;
-                if (s.Length < 3)
+                if (content.Length < 3)
                     return 0;
-                if (!int.TryParse(s.Substring(0, 3), NumberStyles.Integer, null, out version))
+                if (!int.TryParse(content.Substring(0, 3), NumberStyles.Integer, null, out version))
                     return 0;
             }
             catch (WebException ex)

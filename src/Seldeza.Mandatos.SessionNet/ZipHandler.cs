@@ -48,9 +48,9 @@ namespace Seldeza.Mandatos.SessionNet
 
         public static void UnzipData(byte[] data)
         {
-            string extractPath = Path.Combine(TempPath, "testfile.zip");
-            File.WriteAllBytes(extractPath, data);
-            HandleZip(extractPath);
+            string zipFile = Path.Combine(TempPath, "testfile.zip");
+            File.WriteAllBytes(zipFile, data);
+            HandleZip(zipFile);
         }
 
         private static void MoveDocuments(string tempPath)
@@ -86,20 +86,20 @@ namespace Seldeza.Mandatos.SessionNet
                     File.SetAttributes(filename, attr);
                     File.SetLastWriteTime(filename, DateTime.Now);
 
-                    int dnr;
+                    int donr;
 
-                    if (int.TryParse(Path.GetFileNameWithoutExtension(filename), out dnr))
+                    if (int.TryParse(Path.GetFileNameWithoutExtension(filename), out donr))
                     {
                         using (
                             var webclient = new WebClientSessionNet(UserContext.SiteConfig.BaseUrl,
                                                                     UserContext.SiteConfig.SessionNetType)
                             )
                         {
-                            var response = webclient.DownloadMetadataDokument(dnr);
+                            var response = webclient.DownloadMetadataDokument(donr);
                             if (response == null)
                                 continue;
                             var path = Path.Combine(UserContext.SiteConfig.XmlPath,
-                                                    SessionDocument.GetMetaDataFileName(dnr));
+                                                    SessionDocument.GetMetaDataFileName(donr));
                             File.WriteAllBytes(path, response);
                             Trace.WriteLine("WebClientSessionNet.DownloadMetadataCalendar - End(true)");
                         }
