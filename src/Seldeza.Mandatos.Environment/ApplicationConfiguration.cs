@@ -94,16 +94,16 @@ namespace Seldeza.Mandatos.Environment
       XApplication.SetRegistryInt("ProxyServer", "UseProxy", (this.UseProxy ? 1 : 0));
       if (!this.UseProxy)
       {
-        using (var resKey = Registry.CurrentUser.OpenSubKey(@"Software\Seldeza\Mandatos\ProxyServer", true))
+        using (var proxyKey = Registry.CurrentUser.OpenSubKey(@"Software\Seldeza\Mandatos\ProxyServer", true))
         {
-          if (resKey != null)
+          if (proxyKey != null)
           {
             try
             {
-              resKey.DeleteValue("Address", false);
-              resKey.DeleteValue("Port", false);
-              resKey.DeleteValue("ProxyUser", false);
-              resKey.DeleteValue("ProxyPassword", false);
+              proxyKey.DeleteValue("Address", false);
+              proxyKey.DeleteValue("Port", false);
+              proxyKey.DeleteValue("ProxyUser", false);
+              proxyKey.DeleteValue("ProxyPassword", false);
             }
             catch
             {
@@ -124,14 +124,14 @@ namespace Seldeza.Mandatos.Environment
         else
         {
           this.ProxyPassword = null;
-          using (var resKey = Registry.CurrentUser.OpenSubKey(@"Software\Seldeza\Mandatos\ProxyServer", true))
+          using (var proxyKey = Registry.CurrentUser.OpenSubKey(@"Software\Seldeza\Mandatos\ProxyServer", true))
           {
-            if (resKey != null)
+            if (proxyKey != null)
             {
               try
               {
-                resKey.DeleteValue("ProxyUser", false);
-                resKey.DeleteValue("ProxyPassword", false);
+                proxyKey.DeleteValue("ProxyUser", false);
+                proxyKey.DeleteValue("ProxyPassword", false);
               }
               catch
               {
@@ -147,13 +147,13 @@ namespace Seldeza.Mandatos.Environment
         }
         else
         {
-          using (var resKey = Registry.CurrentUser.OpenSubKey(@"Software\Seldeza\Mandatos\ProxyServer", true))
+          using (var proxyKey = Registry.CurrentUser.OpenSubKey(@"Software\Seldeza\Mandatos\ProxyServer", true))
           {
-            if (resKey != null)
+            if (proxyKey != null)
             {
               try
               {
-                resKey.DeleteValue("ProxyPassword", false);
+                proxyKey.DeleteValue("ProxyPassword", false);
               }
               catch
               {
@@ -215,10 +215,10 @@ namespace Seldeza.Mandatos.Environment
           {
             if (this.ProxyUser != null)
             {
-              var credentialCache = new NetworkCredential(
+              var credential = new NetworkCredential(
                 ConvertToString(this.ProxyUser),
                 ConvertToString(this.ProxyPassword));
-              WebRequest.DefaultWebProxy = new WebProxy(url, true, null, credentialCache);
+              WebRequest.DefaultWebProxy = new WebProxy(url, true, null, credential);
               Trace.WriteLine("ApplicationConfiguration.SetProxyServer: NetworkCredential");
             }
             else

@@ -62,34 +62,34 @@ namespace Seldeza.Mandatos.Environment
 
     public static SiteConfiguration CreateSite(string title, string baseUrl)
     {
-      DirectoryInfo di = new DirectoryInfo(ApplicationDataPath);
-      var dir = di.GetDirectories("doc*");
+      DirectoryInfo dataDirectory = new DirectoryInfo(ApplicationDataPath);
+      var siteDirectories = dataDirectory.GetDirectories("doc*");
 
-      var resolutionArray = new String[dir.Length];
+      var siteNames = new String[siteDirectories.Length];
 
       int i = 0;
-      foreach (DirectoryInfo d in dir)
+      foreach (DirectoryInfo siteDirectory in siteDirectories)
       {
-        resolutionArray[i++] = d.Name;
+        siteNames[i++] = siteDirectory.Name;
       }
 
-      Array.Sort(resolutionArray);
+      Array.Sort(siteNames);
 
-      int num = 0;
-      foreach (string item in resolutionArray)
+      int highestNumber = 0;
+      foreach (string siteName in siteNames)
       {
-        string resolution = item.Replace("doc", string.Empty);
-        int vardecimal;
-        if (!string.IsNullOrEmpty(resolution))
+        string siteNumber = siteName.Replace("doc", string.Empty);
+        int siteNumberValue;
+        if (!string.IsNullOrEmpty(siteNumber))
         {
-          if (int.TryParse(resolution, out vardecimal))
+          if (int.TryParse(siteNumber, out siteNumberValue))
           {
-            num = Math.Max(num, vardecimal);
+            highestNumber = Math.Max(highestNumber, siteNumberValue);
           }
         }
       }
 
-      int number = num + 1;
+      int number = highestNumber + 1;
 
       string name = $"doc{number}";
 
@@ -126,16 +126,15 @@ namespace Seldeza.Mandatos.Environment
     {
       List<SiteConfiguration> siteList = new List<SiteConfiguration>();
 
-      DirectoryInfo di = new DirectoryInfo(ApplicationDataPath);
-      var dir = di.GetDirectories("doc*");
-      foreach (DirectoryInfo d in dir)
+      DirectoryInfo dataDirectory = new DirectoryInfo(ApplicationDataPath);
+      var siteDirectories = dataDirectory.GetDirectories("doc*");
+      foreach (DirectoryInfo siteDirectory in siteDirectories)
       {
-        string resolution = d.Name;
-        resolution = resolution.Replace("doc", string.Empty);
+        string siteNumber = siteDirectory.Name.Replace("doc", string.Empty);
         int number;
-        if (string.IsNullOrEmpty(resolution) || int.TryParse(resolution, out number))
+        if (string.IsNullOrEmpty(siteNumber) || int.TryParse(siteNumber, out number))
         {
-          var siteConfig = LoadConfig(d.Name);
+          var siteConfig = LoadConfig(siteDirectory.Name);
           if (siteConfig != null)
           {
             siteList.Add(siteConfig);
@@ -231,14 +230,14 @@ namespace Seldeza.Mandatos.Environment
         return;
       }
 
-      string tval = value;
-      tval = tval.Replace(@"\", "/");
-      tval = tval.LastIndexOf(@"/") == -1
+      string baseUrl = value;
+      baseUrl = baseUrl.Replace(@"\", "/");
+      baseUrl = baseUrl.LastIndexOf(@"/") == -1
         ? string.Empty
-        : (tval.IndexOf(@".", tval.LastIndexOf(@"/")) == -1 ? tval : tval.Substring(0, tval.LastIndexOf(@"/")))
-          + (tval.LastIndexOf(@"/") == tval.Length - 1 ? string.Empty : @"/");
+        : (baseUrl.IndexOf(@".", baseUrl.LastIndexOf(@"/")) == -1 ? baseUrl : baseUrl.Substring(0, baseUrl.LastIndexOf(@"/")))
+          + (baseUrl.LastIndexOf(@"/") == baseUrl.Length - 1 ? string.Empty : @"/");
 
-      this.BaseUrl = tval;
+      this.BaseUrl = baseUrl;
     }
 
     private void CopyCss()
@@ -247,10 +246,10 @@ namespace Seldeza.Mandatos.Environment
       XDirectory.CreateDirectory(cssPath);
       foreach (var file in Directory.GetFiles(Path.Combine(ApplicationPath, @"html\css"), "*.css"))
       {
-        var urlFile = Path.GetFileName(file);
-        if (urlFile != null)
+        var cssFile = Path.GetFileName(file);
+        if (cssFile != null)
         {
-          string newFile = Path.Combine(cssPath, urlFile);
+          string newFile = Path.Combine(cssPath, cssFile);
           XDirectory.CopyFile(file, newFile);
         }
       }
