@@ -25,10 +25,10 @@ namespace Seldeza.Mandatos.Document
 
 		public static bool DeleteDocument(string document)
 		{
-			var nameof = Path.GetFileNameWithoutExtension(document);
+			var documentName = Path.GetFileNameWithoutExtension(document);
 			var versions = new string[0];
 			int donr;
-			if (int.TryParse(nameof, out donr))
+			if (int.TryParse(documentName, out donr))
 			{
 				versions = GetVersions(donr);
 			}
@@ -83,9 +83,9 @@ namespace Seldeza.Mandatos.Document
 
 		#region Private
 
-		private static void DeleteFile(string versionDocument)
+		private static void DeleteFile(string fileName)
 		{
-			XFile.Delete(versionDocument);
+			XFile.Delete(fileName);
 		}
 
 		#endregion

@@ -90,12 +90,12 @@ namespace Seldeza.Mandatos.Document
 
 		public static string GetFilePath(int documentNumber, string extension)
 		{
-			return Path.Combine(DocumentPath, string.Format("{0:0000000#}" + ".{1}", documentNumber, extension));
+			return Path.Combine(DocumentPath, string.Format("{0:0000000#}.{1}", documentNumber, extension));
 		}
 
 		public static string GetMetaDataFileName(int donr)
 		{
-			return string.Format("{0:0000000#}" + ".{1}", donr, "xml");
+			return string.Format("{0:0000000#}.xml", donr);
 		}
 
 

@@ -153,8 +153,8 @@ namespace Seldeza.Mandatos.DocumentCatalog
                 return false;
             }
             var docId = fileName.Substring(0, 8);
-            var docMandId = 0;
-            if (int.TryParse(docId, out docMandId))
+            var docNumber = 0;
+            if (int.TryParse(docId, out docNumber))
             {
                 if (Directory.GetFiles(_targetDocPath, docId + ".*").Length > 0)
                 {

@@ -24,7 +24,7 @@ namespace Seldeza.Mandatos {
 		private readonly TabControl _tabControl;
 
 		private BrowserDocControl _control;
-		private bool _deleteDocumentThenClose = true;
+		private bool _deleteDocumentOnClose = true;
 
 		public DocumentLocal(TabControl tabControl, string fileName) {
 			_tabControl = tabControl;
@@ -124,13 +124,13 @@ namespace Seldeza.Mandatos {
 
 				switch (docTyp) {
 					case "1": //Sitzungsdokument
-					case "11": //Sitzungsfrei
+					case "11": //Tagesordnung
 						registerText = GetXmlElement(nav, "doname") + " " + GetXmlElement(nav, "grname") + " " + GetXmlElement(nav, "sidat");
 						break;
 					case "2": //Antrag
 						registerText = GetXmlElement(nav, "doname") + " " + GetXmlElement(nav, "agname");
 						break;
-					case "3": //Volksbegehren
+					case "3": //Vorlage
 						registerText = GetXmlElement(nav, "doname") + " " + GetXmlElement(nav, "voname");
 						break;
 					case "4": //Projektvorlage
@@ -168,13 +168,13 @@ namespace Seldeza.Mandatos {
 
 		private static bool StartDocumentAsProcess(string fileName) {
 			try {
-				var pInfo = new Process {
+				var process = new Process {
 					StartInfo = {
 						FileName = fileName,
 						Verb = "Open"
 					}
 				};
-				pInfo.Start();
+				process.Start();
 				return true;
 			} catch (Exception e) {
 				string msg = string.Format(
@@ -244,7 +244,7 @@ namespace Seldeza.Mandatos {
 		/// </summary>
 		private void OnDispose(object sender, EventArgs e) {
 			_control.Close();
-			DocumentWatch.RemoveDocument(_openFileName, _deleteDocumentThenClose);
+			DocumentWatch.RemoveDocument(_openFileName, _deleteDocumentOnClose);
 		}
 
 		private void OnEdit(object sender, EventArgs e) {
@@ -253,7 +253,7 @@ namespace Seldeza.Mandatos {
 			}
 
 			try {
-				_deleteDocumentThenClose = false;
+				_deleteDocumentOnClose = false;
 				OnClose(null, null);
 				Thread.Sleep(1000);
 				string watchFileName = DocumentWatch.AddDocument(_openFileName, this);
@@ -270,11 +270,11 @@ namespace Seldeza.Mandatos {
 				return;
 			}
 
-			string datePart = justFileName.Length >= 8 ? justFileName.Substring(0, 8) : justFileName;
+			string docNumberPart = justFileName.Length >= 8 ? justFileName.Substring(0, 8) : justFileName;
 			string registerText = string.Empty;
 
 			int docNo;
-			if (int.TryParse(datePart, out docNo)) {
+			if (int.TryParse(docNumberPart, out docNo)) {
 				string xmlFileName = SessionDocument.GetMetaDataFileName(docNo);
 				registerText = CreateRegisterTextFromXml(Path.Combine(UserContext.SiteConfig.XmlPath, xmlFileName), justFileName);
 			}

@@ -12,7 +12,7 @@ namespace Seldeza.Mandatos {
 	using Application = System.Windows.Forms.Application;
 
 	public static class DocumentWatch {
-		private static FileWatcher _fw;
+		private static FileWatcher _fileWatcher;
 		private static string _docPath = string.Empty;
 		private static string _watchPath = string.Empty;
 
@@ -26,7 +26,7 @@ namespace Seldeza.Mandatos {
 
 			string watchFileName = Path.Combine(_watchPath, documentName);
 
-			if (_fw.IsFileWatching(documentName) && !_fw.FreeFile(documentName)) {
+			if (_fileWatcher.IsFileWatching(documentName) && !_fileWatcher.FreeFile(documentName)) {
 				return watchFileName;
 			}
 
@@ -51,13 +51,13 @@ namespace Seldeza.Mandatos {
 				try {
 					try {
 						XFile.Delete(watchFileName);
-						System.IO.File.Copy(docFileName, watchFileName);
+						File.Copy(docFileName, watchFileName);
 						File.SetAttributes(watchFileName, FileAttributes.Normal);
 					} catch (Exception ex) {
                         MessageBox.Show(ex.ToString());
 						Thread.Sleep(5000);
 						XFile.Delete(watchFileName);
-						System.IO.File.Copy(docFileName, watchFileName);
+						File.Copy(docFileName, watchFileName);
 						File.SetAttributes(watchFileName, FileAttributes.Normal);
 					}
 				} catch (Exception ex) {
@@ -78,11 +78,11 @@ namespace Seldeza.Mandatos {
 		}
 
 		public static void FreeFiles() {
-			_fw.FreeFiles();
+			_fileWatcher.FreeFiles();
 		}
 
 		public static int GetFileWatcherCount() {
-			return _fw.Count;
+			return _fileWatcher.Count;
 		}
 
 		/// <summary>
@@ -102,8 +102,8 @@ namespace Seldeza.Mandatos {
 				_watchPath += "\\";
 			}
 
-			_fw = new FileWatcher(watchPath);
-			_fw.Changed += OnChanged;
+			_fileWatcher = new FileWatcher(watchPath);
+			_fileWatcher.Changed += OnChanged;
 			return true;
 		}
 
@@ -113,9 +113,9 @@ namespace Seldeza.Mandatos {
 		/// <param name="documentName">Der Name des Dokuments</param>
 		/// <param name="deleteFile">Datei tatsächlich löschen</param>
 		public static bool RemoveDocument(string documentName, bool deleteFile) {
-			if (_fw.IsFileWatching(documentName)) {
+			if (_fileWatcher.IsFileWatching(documentName)) {
 				try {
-					_fw.RemoveFile(documentName, deleteFile);
+					_fileWatcher.RemoveFile(documentName, deleteFile);
 				} catch {
 					return false;
 				}
@@ -125,7 +125,7 @@ namespace Seldeza.Mandatos {
 		}
 
 		public static void WatchDocument(string documentName, object documentLocal) {
-			_fw.AddFile(documentName, documentLocal);
+			_fileWatcher.AddFile(documentName, documentLocal);
 		}
 
 		/// <summary>
@@ -142,10 +142,10 @@ namespace Seldeza.Mandatos {
 			string year = date.Year.ToString("0000");
 			string month = date.Month.ToString("00");
 			string day = date.Day.ToString("00");
-			string hourh = date.Hour.ToString("00");
+			string hour = date.Hour.ToString("00");
 			string min = date.Minute.ToString("00");
 
-			string versionDate = year + month + day + "_" + hourh + min;
+			string versionDate = year + month + day + "_" + hour + min;
 			return Path.GetFileNameWithoutExtension(fileName) + "_" + versionDate + Path.GetExtension(fileName);
 		}
 
@@ -177,7 +177,7 @@ namespace Seldeza.Mandatos {
 
 			try {
 				string saveFileName = Path.Combine(_docPath, documentLocal.SaveFileName);
-				System.IO.File.Copy(watchFileName, saveFileName, true);
+				File.Copy(watchFileName, saveFileName, true);
 			} catch (Exception ex) {
 				MessageBox.Show(string.Format("Datei kann nicht ins Doc-Verzeichnis kopiert werden.{0}{1}",
 					System.Environment.NewLine, ex.Message),
