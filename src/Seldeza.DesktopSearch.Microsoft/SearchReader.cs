@@ -17,8 +17,8 @@ namespace Seldeza.DesktopSearch.Microsoft
         public SearchReader()
         {
             _searchFolder = Configuration.SearchFolder;
-            var ov = Environment.OSVersion.Version;
-            if (5 < ov.Major)
+            var osVersion = Environment.OSVersion.Version;
+            if (5 < osVersion.Major)
             {
                 // Vista
                 Trace.WriteLine(string.Format("SearchReader.SearchReader({0}) - Begin", 
@@ -267,9 +267,8 @@ namespace Seldeza.DesktopSearch.Microsoft
                     {
                         break;
                     }
-                    int lenghtOfVersionSearchPath = "seldeza".Length;
-                    string localSearchPath;
-                    localSearchPath = Path.GetFullPath(originalSearchPath);
+                    int lengthOfVersionSearchPath = "seldeza".Length;
+                    string localSearchPath = Path.GetFullPath(originalSearchPath);
                     string searchFolder = Configuration.SearchFolder;
                     int docRootIndex = Configuration.SearchFolder.LastIndexOf("\\seldeza\\doc");
                     if (docRootIndex > 0)
@@ -280,8 +279,8 @@ namespace Seldeza.DesktopSearch.Microsoft
                     {
                         int versionSeparator = localSearchPath.LastIndexOf("\\");
                         versionSeparator = localSearchPath.LastIndexOf("\\", versionSeparator - 1);
-                        if (localSearchPath.Substring(versionSeparator - lenghtOfVersionSearchPath,
-                                                                lenghtOfVersionSearchPath) != "seldeza")
+                        if (localSearchPath.Substring(versionSeparator - lengthOfVersionSearchPath,
+                                                                lengthOfVersionSearchPath) != "seldeza")
                         {
                             //hit wrong local path
                             continue;

@@ -121,7 +121,7 @@ namespace Seldeza.DesktopSearch
       }
       catch (Exception ex)
       {
-        Trace.WriteLine("SearchWebControl.WriteErrorPage() - Excption" + Environment.NewLine + ex);
+        Trace.WriteLine("SearchWebControl.WriteErrorPage() - Exception" + Environment.NewLine + ex);
       }
     }
 
@@ -159,13 +159,13 @@ namespace Seldeza.DesktopSearch
     protected virtual void UrlStart(string url)
     {
       Trace.WriteLine("SearchWebControl.UrlStart(" + Url + ") - Begin");
-      string searchColor = GetQueryValue(url, QuerySearchword);
+      string searchWords = GetQueryValue(url, QuerySearchword);
       try
       {
-        if (!string.IsNullOrEmpty(searchColor))
+        if (!string.IsNullOrEmpty(searchWords))
         {
           int ranking = GetQueryInt(url, QuerySort, 0);
-          _resultSet = _desktopSearch.Search(searchColor, (Ranking)ranking);
+          _resultSet = _desktopSearch.Search(searchWords, (Ranking)ranking);
           BuildSearchPage(1, _resultSet);
         }
       }
@@ -281,8 +281,8 @@ namespace Seldeza.DesktopSearch
 
     private string GetQueryValue(string url, string queryParam)
     {
-      var querySearchWord = ParseQueryString(url)[queryParam];
-      return (string)querySearchWord;
+      var queryValue = ParseQueryString(url)[queryParam];
+      return (string)queryValue;
     }
 
     public HtmlElement GetActiveElement()
