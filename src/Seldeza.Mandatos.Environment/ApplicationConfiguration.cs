@@ -174,7 +174,7 @@ namespace Seldeza.Mandatos.Environment
       XApplication.SetRegistryInt(@"UI\FMain", "Height", LayoutData.Height);
       XApplication.SetRegistryInt(@"UI\FMain", "X", LayoutData.Left);
       XApplication.SetRegistryInt(@"UI\FMain", "Y", LayoutData.Top);
-      XApplication.SetRegistryInt(@"UI\FMain", "WindowState", (int)LayoutData.InitialWindowsState);
+      XApplication.SetRegistryInt(@"UI\FMain", "WindowState", (int)LayoutData.InitialWindowState);
     }
 
     public void SetProxy(bool useProxy, string address, string port, string user, string password)
@@ -314,7 +314,7 @@ namespace Seldeza.Mandatos.Environment
       LayoutData.Top = XApplication.GetRegistryInt(@"UI\FMain", "Y", 0);
       LayoutData.Height = XApplication.GetRegistryInt(@"UI\FMain", "Height", 0);
       LayoutData.Width = XApplication.GetRegistryInt(@"UI\FMain", "Width", 0);
-      LayoutData.InitialWindowsState = (FormWindowState)XApplication.GetRegistryInt(@"UI\FMain", "WindowState", 0);
+      LayoutData.InitialWindowState = (FormWindowState)XApplication.GetRegistryInt(@"UI\FMain", "WindowState", 0);
     }
   }
 }

@@ -9,27 +9,27 @@ namespace Seldeza.SessionNet.NetDocControl {
     /// </summary>
     public class BrowserDocControl : XTabPage {
 
-        private readonly WebBrowser _webBrowserX;
+        private readonly WebBrowser _webBrowser;
         private string _fileName = string.Empty;
 
         public BrowserDocControl() {
             try {
-                _webBrowserX = new WebBrowser();
+                _webBrowser = new WebBrowser();
 
-                this._webBrowserX.SuspendLayout();
-
-                //
-                // _webBrowserX
-                //
-                this._webBrowserX.Dock = DockStyle.Fill;
-                this._webBrowserX.ScrollBarsEnabled = true;
+                this._webBrowser.SuspendLayout();
 
                 //
-                // _browserDocControl
+                // _webBrowser
                 //
-                this._webBrowserX.ResumeLayout(false);
+                this._webBrowser.Dock = DockStyle.Fill;
+                this._webBrowser.ScrollBarsEnabled = true;
 
-                Controls.Add(this._webBrowserX);
+                //
+                // BrowserDocControl
+                //
+                this._webBrowser.ResumeLayout(false);
+
+                Controls.Add(this._webBrowser);
                 Controls.Add(this.toolStrip1);
 
                 this.Location = new Point(4, 22);
@@ -48,9 +48,9 @@ namespace Seldeza.SessionNet.NetDocControl {
         public bool Close() {
             Trace.WriteLine("BrowserDocControl.Close() - Begin");
             try {
-                if (false == _webBrowserX.IsDisposed) {
+                if (false == _webBrowser.IsDisposed) {
                     // Navigate away to release file
-                    _webBrowserX.Navigate("about:blank");
+                    _webBrowser.Navigate("about:blank");
                     Trace.WriteLine("BrowserDocControl.Close() - Navigate (about:blank)");
                     Application.DoEvents();
                 }
@@ -68,13 +68,13 @@ namespace Seldeza.SessionNet.NetDocControl {
         public bool OpenDocumentInBrowser(string fileName = null) {
             try {
                 if (string.IsNullOrEmpty(fileName)) {
-                    _webBrowserX.Navigate("about:blank");
+                    _webBrowser.Navigate("about:blank");
                 } else if (fileName.StartsWith("http://") || (fileName.StartsWith("https://"))) {
                     _fileName = fileName;
-                    _webBrowserX.Navigate(fileName);
+                    _webBrowser.Navigate(fileName);
                 } else {
                     _fileName = fileName;
-                    _webBrowserX.Navigate(@"File:///" + fileName);
+                    _webBrowser.Navigate(@"File:///" + fileName);
                 }
                 return true;
             } catch (System.Exception exception) {

@@ -10,7 +10,7 @@ namespace Seldeza.Util
 	{
 		private XPathNavigator	_xNavDoc;
 
-		private const string	_sConfigDirecrtory	= "config";
+		private const string	_sConfigDirectory	= "config";
 		private const string	_sDllExtension		= ".dll";
 		private const string	_sConfigExtension	= ".xml";
 
@@ -22,10 +22,10 @@ namespace Seldeza.Util
 			Init( sDllName );
 		}
 
-		public string GetNodeString( string sNode, string sDefaulValue)
+		public string GetNodeString( string sNode, string sDefaultValue)
 		{
 			if ( _xNavDoc == null )
-			{ return sDefaulValue; }
+			{ return sDefaultValue; }
 
 			string sValue = "";
 			XPathNavigator xNav = _xNavDoc.SelectSingleNode(_sRootNode + sNode);
@@ -40,17 +40,17 @@ namespace Seldeza.Util
 			finally
 			{
 				if ( string.Empty == sValue )
-					sValue = sDefaulValue;
+					sValue = sDefaultValue;
 
 			}
 			return sValue;
 		}
 
 
-		public string GetAttributeString( string sNode, string sAttribute, string sDefaulValue)
+		public string GetAttributeString( string sNode, string sAttribute, string sDefaultValue)
 		{
 			if ( _xNavDoc == null )
-			{ return sDefaulValue; }
+			{ return sDefaultValue; }
 
 			string sValue = "";
 			XPathNavigator xNav = _xNavDoc.SelectSingleNode(_sRootNode + sNode);
@@ -65,18 +65,18 @@ namespace Seldeza.Util
 			finally
 			{
 				if ( string.Empty == sValue )
-					sValue = sDefaulValue;
+					sValue = sDefaultValue;
 
 			}
 			return sValue;
 		}
 
-		public int GetAttributeInt( string sNode, string sAttribute, int nDefaulValue)
+		public int GetAttributeInt( string sNode, string sAttribute, int nDefaultValue)
 		{
 			int iValue = 0;
 
 			if ( _xNavDoc == null )
-			{ return nDefaulValue; }
+			{ return nDefaultValue; }
 
 			string sValue = "";
 			XPathNavigator xNav = _xNavDoc.SelectSingleNode(_sRootNode + sNode);
@@ -91,7 +91,7 @@ namespace Seldeza.Util
 			finally
 			{
 				if ( string.Empty == sValue )
-					iValue = nDefaulValue;
+					iValue = nDefaultValue;
 				else
 					iValue = Int32.Parse(sValue);
 			}
@@ -109,7 +109,7 @@ namespace Seldeza.Util
 
 			sXmlConfigFile = BuildFullFileName( sDllName );
 
-			if ( !File.Exists(sXmlConfigFile.ToString()) )
+			if ( !File.Exists(sXmlConfigFile) )
 			{ return; }
 			CreateNavigator( sXmlConfigFile );
 		}
@@ -134,7 +134,7 @@ namespace Seldeza.Util
 			sFullFileName += Path.GetDirectoryName(
 								Assembly.GetExecutingAssembly().GetModules()[0].FullyQualifiedName );
 
-			sFullFileName += Path.DirectorySeparatorChar + _sConfigDirecrtory;
+			sFullFileName += Path.DirectorySeparatorChar + _sConfigDirectory;
 			sFullFileName += Path.DirectorySeparatorChar + sDllName + _sDllExtension + _sConfigExtension;
 
 			return sFullFileName;

@@ -100,7 +100,7 @@ namespace Seldeza.XSystem
 	public class FormLayoutData
 	{
 		public int Height;
-		public FormWindowState InitialWindowsState;
+		public FormWindowState InitialWindowState;
 		public int Left;
 		public int Top;
 		public int Width;

@@ -18,8 +18,8 @@ namespace Seldeza.XSystem
 		  { return; }
 		  if ( 0 < layoutData.Width && 0 < layoutData.Height )
 		  { Bounds = new Rectangle( layoutData.Left, layoutData.Top, layoutData.Width, layoutData.Height ); }
-		  if ( layoutData.InitialWindowsState != FormWindowState.Minimized )
-		  { WindowState = layoutData.InitialWindowsState; }
+		  if ( layoutData.InitialWindowState != FormWindowState.Minimized )
+		  { WindowState = layoutData.InitialWindowState; }
 		}
 
 		protected override void OnFormClosed( FormClosedEventArgs e )
@@ -30,7 +30,7 @@ namespace Seldeza.XSystem
 				Top = bounds.Top,
 				Width = bounds.Width,
 				Height = bounds.Height,
-				InitialWindowsState = WindowState == FormWindowState.Minimized ? FormWindowState.Normal : WindowState
+				InitialWindowState = WindowState == FormWindowState.Minimized ? FormWindowState.Normal : WindowState
 			  } );
 		  }
 		  base.OnFormClosed( e );

@@ -84,8 +84,8 @@ namespace Seldeza.XXml
 		  _xmlWriter.WriteAttributeString( "value", value.ToString() );
 		  _xmlWriter.WriteAttributeString( "hh",    hh.ToString("00") );
 		  _xmlWriter.WriteAttributeString( "mm",    mm.ToString("00") );
-		  DateTime du = new DateTime( 2000, 1, 1, hh, mm, 0 );
-		  _xmlWriter.WriteString( du.ToShortTimeString() );
+		  DateTime time = new DateTime( 2000, 1, 1, hh, mm, 0 );
+		  _xmlWriter.WriteString( time.ToShortTimeString() );
 		  _xmlWriter.WriteEndElement();
 		}
 
