@@ -29,7 +29,7 @@ namespace Mandatos
 {
     public sealed class FMain : XForm
     {
-        #region static members
+        #region Tab pages
         private const string SdaTabpageLocal = "SdaTabpageLocal";
         private const string SdaTabpageOnline = "mandatos_online";
         private const string SdaTabpageSearch = "mandatos_search";
@@ -75,10 +75,10 @@ namespace Mandatos
                 OpenLocalWebControl();
                 OpenSearchWebControl();
 
-                var orgPath = XApplication.GetRegistryString("General", "SELDEZA Cloud", "");
-                if (!string.IsNullOrEmpty(orgPath))
+                var cloudUrl = XApplication.GetRegistryString("General", "SELDEZA Cloud", "");
+                if (!string.IsNullOrEmpty(cloudUrl))
                 {
-                    OpenLocalDocument(orgPath);
+                    OpenLocalDocument(cloudUrl);
                     tabControl1.SelectTab(0);
                 }
             }

@@ -73,12 +73,12 @@ namespace Seldeza.Mandatos.SessionNet
         public const string SmcdoccontrolDonrClassName = "smcdoccontrol2";
 
         /// <summary>
-        /// Von SessionNet verwendete Claase für die Dokumentenvariante
+        /// Von SessionNet verwendete Klasse für die Dokumentenvariante
         /// </summary>
         public const string SmcdoccontrolErwClassName = "smcdoccontrol3";
 
         /// <summary>
-        /// Von SessionNet verwendete Claase für das Change-Kennzeichen
+        /// Von SessionNet verwendete Klasse für das Change-Kennzeichen
         /// </summary>
         public const string SmcdoccontrolChangedClassName = "smcdoccontrol5";
 
@@ -508,11 +508,11 @@ namespace Seldeza.Mandatos.SessionNet
             return url;
         }
 
-    /// <summary>
+        /// <summary>
         /// Das Datum parsen
         /// </summary>
-        /// <param name="inputString">Zu analysierendes Datum als Sting.</param>
-        /// <param name="provider">Chulture-Format.</param>
+        /// <param name="inputString">Zu analysierendes Datum als String.</param>
+        /// <param name="provider">Culture-Format.</param>
         /// <returns>Datum oder null, falls nicht parsebar.</returns>
         private static DateTime? ParseDate(string inputString, CultureInfo provider)
         {

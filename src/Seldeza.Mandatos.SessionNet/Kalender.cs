@@ -138,7 +138,7 @@ namespace Seldeza.Mandatos.SessionNet
         /// <summary>
         /// Ausgabe, falls kein Kalender geliefert wurde.
         /// </summary>
-        /// <param name="monat">Montat</param>
+        /// <param name="monat">Monat</param>
         /// <param name="jahr">Jahr</param>
         /// <returns>Dateiname der Kalenderdatei</returns>
         private static string GetKalenderKeineDaten(int monat, int jahr)
@@ -240,7 +240,7 @@ namespace Seldeza.Mandatos.SessionNet
         }
 
         /// <summary>
-        /// Anwendung einer XSLT-Dateie und Erzeugung einer HTML-Datei.
+        /// Anwendung einer XSLT-Datei und Erzeugung einer HTML-Datei.
         /// </summary>
         /// <param name="xmlFileName">Quelldatei</param>
         /// <param name="monat">Monat</param>
