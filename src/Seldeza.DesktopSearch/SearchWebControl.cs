@@ -353,11 +353,11 @@ namespace Seldeza.DesktopSearch
         end = currentPage + 5;
       else
         end = maxPages;
-      if (currentPage <= 5 && maxPages >= 10)
-        end = 10;
+      if (currentPage <= 5 && maxPages >= _linksPerPage)
+        end = _linksPerPage;
       long start;
-      if (end > 10)
-        start = end - 10 + 1;
+      if (end > _linksPerPage)
+        start = end - _linksPerPage + 1;
       else
         start = 1;
 
