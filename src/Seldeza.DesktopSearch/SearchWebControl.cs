@@ -281,8 +281,7 @@ namespace Seldeza.DesktopSearch
 
     private string GetQueryValue(string url, string queryParam)
     {
-      var queryValue = ParseQueryString(url)[queryParam];
-      return (string)queryValue;
+      return (string)ParseQueryString(url)[queryParam];
     }
 
     public HtmlElement GetActiveElement()

@@ -318,8 +318,7 @@ namespace Seldeza.Mandatos.SessionNet
                     }
                 }
 
-                query = QueryParamDocumentCall + query;
-                return query;
+                return QueryParamDocumentCall + query;
             }
             catch (Exception)
             {
@@ -497,15 +496,13 @@ namespace Seldeza.Mandatos.SessionNet
                 return null;
             }
 
-            string url = UserContext.SiteConfig.BaseUrl +
-                        PageNameTagesordnung + 
-                        UserContext.SiteConfig.SessionNetType +
-                        "?" +
-                        QueryParamNameSinr +
-                        sinr + "&" +
-                        QueryParamZip7;
-
-            return url;
+            return UserContext.SiteConfig.BaseUrl +
+                   PageNameTagesordnung +
+                   UserContext.SiteConfig.SessionNetType +
+                   "?" +
+                   QueryParamNameSinr +
+                   sinr + "&" +
+                   QueryParamZip7;
         }
 
         /// <summary>

@@ -130,9 +130,7 @@ namespace Seldeza.Mandatos.SessionNet
                 "mymeetings{0}{1}.htm",
                 jahr.ToString("0000", CultureInfo.CurrentCulture),
                 monat.ToString("00", CultureInfo.CurrentCulture));
-            filename = Path.Combine(UserContext.SiteConfig.HtmlPath, filename);
-
-            return filename;
+            return Path.Combine(UserContext.SiteConfig.HtmlPath, filename);
         }
 
         /// <summary>

@@ -71,8 +71,7 @@ namespace Seldeza.Windows.Forms
           KeyHKCU = KeyHKCU.OpenSubKey( subKey );
           if ( null == KeyHKCU )
           { return null; }
-	      object objResult = KeyHKCU.GetValue( name );
-		  return objResult;
+		  return KeyHKCU.GetValue( name );
 		}
 
         private static void SetRegistryKey( string subKey, string name, object value )
