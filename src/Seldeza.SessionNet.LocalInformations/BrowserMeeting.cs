@@ -103,7 +103,6 @@ namespace Seldeza.SessionNet.LocalInformations
 		protected void WriteControlLayout( HtmlElement element, int docStatus, string donr, string fileName )
 		{
 			string newHtml = string.Empty;
-			string addHtml = string.Empty;
 			if ( ( docStatus & ( int )DocumentItem.State.ExistsLocal ) == 0 )
 			{
 				ChangeDownloadHtml( element, fileName, Res.DownloadDocument, DocumentOld.PictureNotFound );
@@ -117,10 +116,10 @@ namespace Seldeza.SessionNet.LocalInformations
 				}
 			}
 
-			WriteChangedHtmlCode( element, newHtml, addHtml );
+			WriteChangedHtmlCode( element, newHtml );
 		}
 
-		private void WriteChangedHtmlCode( HtmlElement element, string newHtml, string addHtml )
+		private void WriteChangedHtmlCode( HtmlElement element, string newHtml )
 		{
 			if ( !String.IsNullOrEmpty( newHtml ) )
 			{
@@ -135,20 +134,6 @@ namespace Seldeza.SessionNet.LocalInformations
 				else
 				{
 					element.OuterHtml = newHtml + " " + innerText;
-				}
-			}
-			else
-			{
-				if ( !String.IsNullOrEmpty( addHtml ) )
-				{
-					if ( ( _files != null && _files.Length > 1 ) || ( !String.IsNullOrEmpty( addHtml ) ) )
-					{
-						element.OuterHtml = "<div style=\"padding:2px;border:0px\">" + element.InnerHtml + addHtml + "</div>";
-					}
-					else
-					{
-						element.OuterHtml = element.InnerHtml + addHtml;
-					}
 				}
 			}
 		}
