@@ -9,12 +9,16 @@ namespace Mandatos
 {
     internal class Cloud
     {
+        private static readonly ConsoleTraceListener _consoleTraceListener = new ConsoleTraceListener();
         private static AutoResetEvent _autoResetEvent;
         private static int _statusCode;
 
         public static void ExportDocument(string document)
         {
-            Debug.Listeners.Add(new ConsoleTraceListener());
+            if (!Debug.Listeners.Contains(_consoleTraceListener))
+            {
+                Debug.Listeners.Add(_consoleTraceListener);
+            }
             WebDAVClient client = new WebDAVClient();
             client.User = XApplication.GetRegistryString("General", "SELDEZA Cloud User", string.Empty);
             client.Pass = XApplication.GetRegistryString("General", "SELDEZA Cloud Password", string.Empty);

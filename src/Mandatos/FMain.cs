@@ -294,6 +294,7 @@ namespace Mandatos
             catch (Exception exception)
             {
                 Console.WriteLine(exception);
+                MessageBox.Show("Fehler beim Upload des Dokuments!" + Environment.NewLine + exception.Message);
             }
         }
 

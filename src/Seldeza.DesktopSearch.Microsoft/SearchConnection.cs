@@ -52,10 +52,11 @@ namespace Seldeza.DesktopSearch.Microsoft
                 try
                 {
                     _resultSet = new SearchReader();
-                    _resultSet.Open(0, SearchString, Ranking.Relevance);
+                    _resultSet.Open(0, SearchString, rankingType);
                 }
                 catch(Exception e)
                 {
+                    (_resultSet as SearchReader)?.Close();
                     Trace.WriteLine("SearchConnection.OpenDesktopSearch - Exception" + Environment.NewLine + e.ToString());
                     return null;
                 }
@@ -74,6 +75,7 @@ namespace Seldeza.DesktopSearch.Microsoft
             {
                 _resultSet = new SearchReader();
                 _resultSet.Open(0, "Test Windows Desktop Search", Ranking.Relevance);
+                ((SearchReader)_resultSet).Close();
                 return true;
             }
             catch (Exception)

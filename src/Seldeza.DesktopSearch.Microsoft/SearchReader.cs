@@ -155,8 +155,8 @@ namespace Seldeza.DesktopSearch.Microsoft
 
         public void Close()
         {
-            _reader.Close();
-            _con.Close();
+            _reader?.Close();
+            _con?.Close();
         }
 
         private void CalculateResultCount(OleDbCommand cmd)

@@ -4,31 +4,44 @@ using System.Runtime.Serialization;
 namespace Seldeza.IO.FileWatch {
 	[System.Serializable]
 	internal class FileWatchCollection : NameObjectCollectionBase {
+		// the watcher's events read and change the collection on another thread
+		private readonly object _lock = new object();
+
 		public FileWatchCollection() { }
 
 		protected FileWatchCollection(SerializationInfo info, StreamingContext context) : base(info, context) { }
 
 		public void Add(string name, FileWatchObject value) {
-			if(BaseGet(name) != null) {
-				BaseRemove(name);
+			lock(_lock) {
+				if(BaseGet(name) != null) {
+					BaseRemove(name);
+				}
+				BaseAdd(name, value);
 			}
-			BaseAdd(name, value);
 		}
 
 		public void Remove(string name) {
-			BaseRemove(name);
+			lock(_lock) {
+				BaseRemove(name);
+			}
 		}
 
 		public void RemoveAll() {
-			BaseClear();
+			lock(_lock) {
+				BaseClear();
+			}
 		}
 
 		public FileWatchObject Get(string name) {
-			return (FileWatchObject)BaseGet(name);
+			lock(_lock) {
+				return (FileWatchObject)BaseGet(name);
+			}
 		}
 
 		public string GetKey(int index) {
-			return BaseGetKey(index);
+			lock(_lock) {
+				return BaseGetKey(index);
+			}
 		}
 	}
 }

@@ -169,6 +169,8 @@ namespace Seldeza.Mandatos.Document
 			{
 				throw new InvalidOperationException("Maximale Anzahl Version erreicht. Es kann keine neue Version hinzugefügt werden.");
 			}
+
+			ComputeNewest();
 		}
 
 		public void RemoveVersion(DocumentItemType version)
@@ -229,6 +231,8 @@ namespace Seldeza.Mandatos.Document
 				default:
 					throw new ArgumentException("Parameter 'version' ungültig");
 			}
+
+			ComputeNewest();
 		}
 
 		public void SetLocal(DateTime? createDate)

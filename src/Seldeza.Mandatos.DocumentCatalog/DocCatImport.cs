@@ -81,6 +81,7 @@ namespace Seldeza.Mandatos.DocumentCatalog
                 /* Ueberpruefung des zu importierenden Pfades.
                  * Dieser muss ueberhaupt nicht ein Verzeichnis xml besitzen.
                  */
+                _sourceXmlPath = null;
                 if (Directory.Exists(Path.Combine(selectedPath, "xml")))
                 {
                     _sourceXmlPath = Path.Combine(selectedPath, "xml");

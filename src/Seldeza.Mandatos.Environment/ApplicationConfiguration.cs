@@ -246,10 +246,17 @@ namespace Seldeza.Mandatos.Environment
       if (secureString != null)
       {
         var ptr = Marshal.SecureStringToBSTR(secureString);
-        var s = Marshal.PtrToStringUni(ptr);
-        if (s != null)
+        try
         {
-          return s;
+          var s = Marshal.PtrToStringUni(ptr);
+          if (s != null)
+          {
+            return s;
+          }
+        }
+        finally
+        {
+          Marshal.ZeroFreeBSTR(ptr);
         }
       }
 
@@ -285,7 +292,16 @@ namespace Seldeza.Mandatos.Environment
       }
 
       var ptr = Marshal.SecureStringToBSTR(value);
-      string password = Marshal.PtrToStringUni(ptr);
+      string password;
+      try
+      {
+        password = Marshal.PtrToStringUni(ptr);
+      }
+      finally
+      {
+        Marshal.ZeroFreeBSTR(ptr);
+      }
+
       if (password != null)
       {
         var bytes = password.ToCharArray();

@@ -154,10 +154,12 @@ namespace Seldeza.Mandatos.Environment
         return null;
       }
 
-      FileStream fs = new FileStream(fileName, FileMode.Open, FileAccess.Read);
-      XmlSerializer reader = new XmlSerializer(typeof(SiteConfiguration));
-      SiteConfiguration siteConfig = (SiteConfiguration)reader.Deserialize(fs);
-      fs.Close();
+      SiteConfiguration siteConfig;
+      using (FileStream fs = new FileStream(fileName, FileMode.Open, FileAccess.Read))
+      {
+        XmlSerializer reader = new XmlSerializer(typeof(SiteConfiguration));
+        siteConfig = (SiteConfiguration)reader.Deserialize(fs);
+      }
 
       if (siteConfig.BaseUrl != null && !siteConfig.BaseUrl.EndsWith("/"))
       {
@@ -180,13 +182,14 @@ namespace Seldeza.Mandatos.Environment
 
     public static bool SaveConfig(SiteConfiguration siteConfig)
     {
-      FileStream fs = new FileStream(
+      using (FileStream fs = new FileStream(
         Path.Combine(siteConfig.DataPath, "config.xml"),
         FileMode.Create,
-        FileAccess.Write);
-      XmlSerializer ser = new XmlSerializer(typeof(SiteConfiguration));
-      ser.Serialize(fs, siteConfig);
-      fs.Close();
+        FileAccess.Write))
+      {
+        XmlSerializer ser = new XmlSerializer(typeof(SiteConfiguration));
+        ser.Serialize(fs, siteConfig);
+      }
       return true;
     }
 
@@ -234,7 +237,7 @@ namespace Seldeza.Mandatos.Environment
       baseUrl = baseUrl.Replace(@"\", "/");
       baseUrl = baseUrl.LastIndexOf(@"/") == -1
         ? string.Empty
-        : (baseUrl.IndexOf(@".", baseUrl.LastIndexOf(@"/")) == -1 ? baseUrl : baseUrl.Substring(0, baseUrl.LastIndexOf(@"/")))
+        : (baseUrl.IndexOf(@".", baseUrl.LastIndexOf(@"/")) == -1 || baseUrl.LastIndexOf(@"//") + 1 == baseUrl.LastIndexOf(@"/") ? baseUrl : baseUrl.Substring(0, baseUrl.LastIndexOf(@"/")))
           + (baseUrl.LastIndexOf(@"/") == baseUrl.Length - 1 ? string.Empty : @"/");
 
       this.BaseUrl = baseUrl;

@@ -59,13 +59,15 @@ namespace Seldeza.Mandatos.SessionNet
             Trace.WriteLine("WebClientExtended.IsWebsiteAvailable(" + address + ")");
             try
             {
-                WebClientExtended client = new WebClientExtended();
-                if (client.Credentials == null)
+                using (WebClientExtended client = new WebClientExtended())
                 {
-                    client.UseDefaultCredentials = true;
-                }
+                    if (client.Credentials == null)
+                    {
+                        client.UseDefaultCredentials = true;
+                    }
 
-                client.DownloadData(address);
+                    client.DownloadData(address);
+                }
             }
             catch (WebException ex)
             {
@@ -88,9 +90,15 @@ namespace Seldeza.Mandatos.SessionNet
             this.Headers.Add("Content-Type", "application/x-www-form-urlencoded");
 
             byte[] requestContent = Encoding.ASCII.GetBytes(data);
-            byte[] response = this.UploadData(webCall, requestContent);
-
-            this.Headers.Remove("Content-Type");
+            byte[] response;
+            try
+            {
+                response = this.UploadData(webCall, requestContent);
+            }
+            finally
+            {
+                this.Headers.Remove("Content-Type");
+            }
 
             return response;
         }

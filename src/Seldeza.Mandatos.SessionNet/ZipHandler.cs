@@ -44,6 +44,10 @@ namespace Seldeza.Mandatos.SessionNet
                 MessageBox.Show("Fehler beim Entpacken der Dateien");
             }
             File.Delete(filename);
+            if (Directory.Exists(extractPath))
+            {
+                Directory.Delete(extractPath, true);
+            }
         }
 
         public static void UnzipData(byte[] data)

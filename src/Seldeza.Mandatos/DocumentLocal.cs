@@ -260,7 +260,9 @@ namespace Seldeza.Mandatos {
 				if (!string.IsNullOrEmpty(watchFileName) && StartDocumentAsProcess(watchFileName)) {
 					DocumentWatch.WatchDocument(_openFileName, this);
 				}
-			} catch (Exception) {
+			} catch (Exception ex) {
+				MessageBox.Show(
+					ex.Message, "Fehler beim Starten des Bearbeitungsprogramms", MessageBoxButtons.OK, MessageBoxIcon.Error);
 			}
 		}
 

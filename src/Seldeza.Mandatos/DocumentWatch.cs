@@ -54,7 +54,7 @@ namespace Seldeza.Mandatos {
 						File.Copy(docFileName, watchFileName);
 						File.SetAttributes(watchFileName, FileAttributes.Normal);
 					} catch (Exception ex) {
-                        MessageBox.Show(ex.ToString());
+                        Trace.WriteLine("DocumentWatch.CreateWatchFile(): " + ex);
 						Thread.Sleep(5000);
 						XFile.Delete(watchFileName);
 						File.Copy(docFileName, watchFileName);
@@ -121,7 +121,7 @@ namespace Seldeza.Mandatos {
 				}
 			}
 
-			return false;
+			return true;
 		}
 
 		public static void WatchDocument(string documentName, object documentLocal) {

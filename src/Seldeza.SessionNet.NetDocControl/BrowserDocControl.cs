@@ -68,6 +68,7 @@ namespace Seldeza.SessionNet.NetDocControl {
         public bool OpenDocumentInBrowser(string fileName = null) {
             try {
                 if (string.IsNullOrEmpty(fileName)) {
+                    _fileName = string.Empty;
                     _webBrowser.Navigate("about:blank");
                 } else if (fileName.StartsWith("http://") || (fileName.StartsWith("https://"))) {
                     _fileName = fileName;

@@ -62,16 +62,23 @@ namespace Seldeza.Windows.Forms
 	
         private static object GetRegistryKey( string subKey, string name )
         { RegistryKey KeyHKCU = Registry.CurrentUser.OpenSubKey("Software");
-          KeyHKCU = KeyHKCU.OpenSubKey( _companyKeyName );
+          KeyHKCU = OpenSubKeyAndClose( KeyHKCU, _companyKeyName );
           if ( null == KeyHKCU )
           { return null; }
-          KeyHKCU = KeyHKCU.OpenSubKey( _productKeyName );
+          KeyHKCU = OpenSubKeyAndClose( KeyHKCU, _productKeyName );
           if ( null == KeyHKCU )
           { return null; }
-          KeyHKCU = KeyHKCU.OpenSubKey( subKey );
+          KeyHKCU = OpenSubKeyAndClose( KeyHKCU, subKey );
           if ( null == KeyHKCU )
           { return null; }
-		  return KeyHKCU.GetValue( name );
+		  using ( KeyHKCU )
+		  { return KeyHKCU.GetValue( name ); }
+		}
+
+		// opens the subkey and closes its parent
+		private static RegistryKey OpenSubKeyAndClose( RegistryKey key, string subKey )
+		{ using ( key )
+		  { return key.OpenSubKey( subKey ); }
 		}
 
         private static void SetRegistryKey( string subKey, string name, object value )

@@ -18,6 +18,7 @@ namespace Seldeza.XSystem.MultipleImageToolStrip
 	public class MultipleImageToolStrip : ToolStrip
 	{
 		private readonly Dictionary<ToolStripItem, Image> _images = new Dictionary<ToolStripItem, Image>();
+		private readonly HashSet<Image> _createdImages = new HashSet<Image>();
 		private bool _updating;
 
 		public MultipleImageToolStrip()
@@ -84,8 +85,12 @@ namespace Seldeza.XSystem.MultipleImageToolStrip
 			if ( ImageSize != ImageSize.ImagesOriginalSize )
 			{ int size = GetPixelSize( ImageSize );
 			  image = new Bitmap( image, size, size );
+			  _createdImages.Add( image );
 			}
+			Image previous = item.Image;
 			item.Image = image;
+			if ( previous != null && _createdImages.Remove( previous ) )
+			{ previous.Dispose(); }
 		  }
 		}
 	}

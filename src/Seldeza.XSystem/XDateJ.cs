@@ -22,7 +22,7 @@ namespace Seldeza.XSystem
 			_dateJ = ConvertToDateJ( _dateTime );
 		  }
 		  else
-		  { throw new ArgumentOutOfRangeException( Res1.MSG_VALUE_MUST_GREATER_THEN_0, Res1.JULDATEVALUE ); }
+		  { throw new ArgumentOutOfRangeException( Res1.JULDATEVALUE, Res1.MSG_VALUE_MUST_GREATER_THEN_0 ); }
 		}
 
 		public DateJ( long julDateValue )
@@ -35,7 +35,7 @@ namespace Seldeza.XSystem
 			_dateJ = ConvertToDateJ( _dateTime );
 		  }
 		  else
-		  { throw new  ArgumentOutOfRangeException( Res1.MSG_VALUE_MUST_GREATER_THEN_0, Res1.JULDATEVALUE ); }
+		  { throw new  ArgumentOutOfRangeException( Res1.JULDATEVALUE, Res1.MSG_VALUE_MUST_GREATER_THEN_0 ); }
 		}
 
 		public DateJ( int year, int month, int day )

@@ -72,6 +72,13 @@ namespace Mandatos.Tests
             using (var main = OpenMain(site))
             using (var dialogs = new Dialogs(DialogResult.OK))
             {
+                // the document is locked: the copy is tried again and fails with one message
+                using (File.Open(site.Doc("00000102.txt"), FileMode.Open, FileAccess.ReadWrite, FileShare.None))
+                {
+                    main.WebControlNavigating(null, new WebBrowserNavigatingEventArgs(new Uri("document:" + site.Doc("00000102.txt")), null));
+                }
+                Assert.StartsWith("Das Dokument", dialogs.Texts.Single());
+
                 main.WebControlNavigating(null, new WebBrowserNavigatingEventArgs(new Uri("document:" + site.Doc("00000102.txt")), null));
                 Assert.DoesNotContain(Tabs(main), t => t is BrowserDocControl);
                 Assert.True(File.Exists(site.Doc("temp/00000102.txt")));
@@ -92,6 +99,9 @@ namespace Mandatos.Tests
                 // opened again: the watched copy is freed and opened with its changes
                 main.WebControlNavigating(null, new WebBrowserNavigatingEventArgs(new Uri("document:" + site.Doc("00000102.txt")), null));
                 Assert.Contains("Ergänzung", File.ReadAllText(site.Doc("temp/00000102.txt")));
+
+                DocumentWatch.WatchDocument("00000102.txt", new Seldeza.Mandatos.DocumentLocal(null, site.Doc("00000102.txt")));
+                Assert.True(DocumentWatch.RemoveDocument("00000102.txt", false));
             }
         }
 
@@ -115,7 +125,9 @@ namespace Mandatos.Tests
                     Assert.DoesNotContain(Tabs(main), t => t is BrowserDocControl);
 
                     File.Copy(Path.Combine(site.ServerData, "00000101.pdf"), site.Doc("00000101.pdf"));
-                    OpenPdf(main, site).closeButton.PerformClick();
+                    var closed = OpenPdf(main, site);
+                    closed.closeButton.PerformClick();
+                    Assert.Equal(string.Empty, closed.FileName);
                     Assert.DoesNotContain(Tabs(main), t => t is BrowserDocControl);
                     Assert.Equal(TestSite.Field<TabPage>(main, "tabPage1"), TestSite.Field<TabControl>(main, "tabControl1").SelectedTab);
                     Assert.True(File.Exists(site.Doc("00000101.pdf")));
@@ -165,6 +177,7 @@ namespace Mandatos.Tests
                 Registry.SetValue(@"HKEY_CURRENT_USER\Software\Seldeza\Mandatos\General", "SELDEZA Cloud URL", string.Format("http://127.0.0.1:{0}/", TestSite.FreePort()));
                 Cloud.ExportDocument(site.Doc("00000101.pdf"));
                 Assert.Equal("Fehler beim Upload des Dokuments!", dialogs.Texts.Last());
+                Assert.Single(System.Diagnostics.Trace.Listeners.OfType<System.Diagnostics.ConsoleTraceListener>());
             }
         }
 
@@ -179,6 +192,13 @@ namespace Mandatos.Tests
                     Assert.Contains(Tabs(main), t => t.Text == "SELDEZA Cloud");
                     TestSite.Call(main, "OnOpeningContextMenu", null, new System.ComponentModel.CancelEventArgs());
                     Assert.True(TestSite.Field<ToolStripMenuItem>(main, "cmCloud").Available);
+
+                    // no link under the mouse (Mono's WebBrowser has no DOM): the export says it failed
+                    using (var dialogs = new Dialogs(DialogResult.OK))
+                    {
+                        TestSite.Call(main, "OnCloudContextMenu", null, EventArgs.Empty);
+                        Assert.StartsWith("Fehler beim Upload des Dokuments!", dialogs.Texts.Single());
+                    }
                 }
             }
         }
@@ -260,6 +280,11 @@ namespace Mandatos.Tests
             document.RemoveVersion(DocumentItemType.Version1);
             Assert.Equal(dates[0], document.Version1CreationDate);
             Assert.Equal(DocumentItemType.SessionNet | DocumentItemType.Version1, document.DocumentItemTypes);
+
+            // a version older than the local document is not the newest
+            document.SetLocal(new DateTime(2026, 12, 9));
+            document.AddVersion(new DateTime(2026, 12, 5));
+            Assert.Equal(DocumentItemType.Local, document.NewestDocument);
         }
 
         [Fact]
@@ -290,8 +315,16 @@ namespace Mandatos.Tests
                     return DialogResult.OK;
                 }))
                 {
-                    new DocCatImport().Import(site.DocPath, site.Doc("xml"));
+                    var import = new DocCatImport();
+                    import.Import(site.DocPath, site.Doc("xml"));
                     Assert.Contains(dialogs.Texts, t => t.Contains("Kopierte Dokumente: 2") && t.Contains("(vorhandenes Dokument ist aktueller): 1") && t.Contains("Kopierte XML-Dateien: 1"));
+
+                    // the next catalog has no xml/: no metadata of the one before is copied
+                    File.SetLastWriteTime(Path.Combine(source, "xml", "00000105.xml"), DateTime.Now.AddHours(1));
+                    source = Path.Combine(site.Root, "katalog2");
+                    Directory.CreateDirectory(Path.Combine(source, "doc"));
+                    import.Import(site.DocPath, site.Doc("xml"));
+                    Assert.Contains("Kopierte XML-Dateien: 0", dialogs.Texts.Last());
                 }
 
                 Assert.Equal("neu", File.ReadAllText(site.Doc("00000101.pdf")));

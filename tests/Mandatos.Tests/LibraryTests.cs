@@ -42,6 +42,8 @@ namespace Mandatos.Tests
             Assert.Equal(DateJ.ConvertToDateJ(DateTime.Now), new DateJ(0).JulDate);
             var ex = Assert.Throws<ArgumentOutOfRangeException>(() => new DateJ(-1));
             Assert.Contains("julDateValue", ex.Message);
+            Assert.Equal("julDateValue", ex.ParamName);
+            Assert.Equal("julDateValue", Assert.Throws<ArgumentOutOfRangeException>(() => new DateJ(-1L)).ParamName);
         }
 
         [Fact]

@@ -46,6 +46,7 @@ namespace Mandatos.Tests
             using (var main = new FMain(null))
             using (var dialogs = new Dialogs(DialogResult.OK))
             {
+                var tempFolders = Directory.GetDirectories(Path.GetTempPath());
                 var e = new WebBrowserNavigatingEventArgs(new Uri(site.BaseUrl + "to0040.php?__ksinr=1001&zip=7"), null);
                 LocalBrowser.Shows(TestSite.Field<WebBrowser>(main, "onlineWebControl"), site.BaseUrl + "mandatos.htm");
                 main.WebControlNavigating(null, e);
@@ -54,6 +55,7 @@ namespace Mandatos.Tests
                 Assert.Contains("Download erfolgreich, Dokumente wurden entpackt.", dialogs.Texts);
                 Assert.True(File.Exists(site.Doc("00000101.pdf")));
                 Assert.True(File.Exists(site.Doc("00000102.txt")));
+                Assert.Empty(Directory.GetDirectories(Path.GetTempPath()).Except(tempFolders));
                 Assert.Contains("<doname>Einladung</doname>", File.ReadAllText(site.Doc(@"xml/00000101.xml")));
                 Assert.Contains("Sitzung 10.12.2026", File.ReadAllText(site.Doc("html/index_si_1001.htm")));
                 var month = File.ReadAllText(site.Doc("html/mymeetings202612.htm"));

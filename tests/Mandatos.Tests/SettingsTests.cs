@@ -107,6 +107,12 @@ namespace Mandatos.Tests
                 Assert.False(deleteOpenSite);
                 Assert.False(Directory.Exists(Path.Combine(site.Root, "seldeza", "doc11")));
                 Assert.False(Menu(main, "menuChangeSite").Available);
+
+                // a config.xml that can't be read is not kept open: it can be written again
+                site.WriteConfig("doc12", "Site 12", "<");
+                Assert.Throws<InvalidOperationException>(() => SiteConfiguration.LoadConfig("doc12"));
+                site.WriteConfig("doc12", "Site 12", site.BaseUrl);
+                Assert.Equal("Site 12", SiteConfiguration.LoadConfig("doc12").Title);
             }
         }
 

@@ -147,6 +147,10 @@ namespace Mandatos.Tests
                 Assert.Equal(450, WebClientSessionNet.Version);
                 TestSite.Call(main, "OnOnlineWebControlNavigating", online, null);
                 Assert.Equal("Online", TestSite.Field<ToolStripStatusLabel>(main, "toolStripStatusLabel1").Text);
+
+                // the address changed to https keeps its host
+                UserContext.SiteConfig.SetBaseUrl("https://127.0.0.1:8765");
+                Assert.Equal("https://127.0.0.1:8765/", UserContext.SiteConfig.BaseUrl);
             }
 
             using (var site = new TestSite(withServer: false))
