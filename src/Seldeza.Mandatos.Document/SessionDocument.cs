@@ -66,11 +66,6 @@ namespace Seldeza.Mandatos.Document
 			{
 				_documentItems[DocumentItemType.Version1].CreationDate = value;
 
-				if ((value > LocalCreationDate) || (value > Version2CreationDate) || (value > Version3CreationDate))
-				{
-					NewestDocument = DocumentItemType.Version1;
-				}
-
 				_documentItems[DocumentItemType.Version1].Actual =
 				  _documentItems[DocumentItemType.SessionNet].CreationDate > _documentItems[DocumentItemType.Version1].CreationDate;
 			}
